@@ -5,12 +5,6 @@ using Services; using Models; using Views;
 
 public partial class MainWindow : Window
 {
- readonly List<Lesson> lessons=Lessons(); readonly SpeechService speech=new();
- Services.ArcadeEngine? arcade;
- TextBox? input; TextBlock? passage,live,timerLabel,coachLabel; ProgressBar? progressBar; KeyboardView? keyboard; Services.HandCoach? hands;WorldView? world;
- SessionEngine? engine; int renderedRevision=-1; TestResult? ghost,lastResult; readonly DispatcherTimer clock;
- readonly Stopwatch watch=new(); double offset,lastSave; int combo;readonly SoundService sounds=new();
- StudentProfile Profile{get;}
 
  void FinishRequested()
  {
