@@ -54,7 +54,7 @@ public partial class MainWindow
         }
         // Stars must be between 0 and 3, because new string throws on a negative count.
         page.Children.Add(Ui.Text(new string('★', result.Stars) + new string('☆', 3 - result.Stars), 42, true, "AccentBrush")); page.Children.Add(Ui.Row(Stat("SCORE", result.Score.ToString()), Stat("WORDS CLEARED", result.Cleared.ToString()), Stat("ACCURACY", result.Accuracy.ToString("F1") + "%"), Stat("COINS EARNED", "+" + result.Coins)));
-        page.Children.Add(Ui.Card(Ui.Text($"Best combo: {result.BestCombo}  •  Missed words: {result.Missed}  •  Personal completed-game best: {best}\nYour coins: {Profile.GameCoins}. Hints and recovered games are practice records.", 17, foreground: "TextBrush")));
+        page.Children.Add(Ui.Card(Ui.Text($"Best combo: {result.BestCombo}  •  Missed words: {result.Missed}  •  Personal completed-game best: {best}\nYour coins: {Profile.GameCoins}. Hints and recovered games are practice records.", 17, color: "TextBrush")));
         page.Children.Add(Ui.Row(Ui.Button("Play again", () => StartArcade(result.Spec), true), Ui.Button("Change difficulty / keys", () => ShowArcadeSetup(result.Spec.Mode, engineForVisual.IsZombie?result.Spec.Language:null)), Ui.Button("Game arcade", () => Navigate("Game Arcade"))));
         // Practice uses at most the first 10 missed words, repeated 5 times.
         if (result.MissedWords.Count > 0) page.Children.Add(Ui.Button("Practise missed words", () => Start(new SessionSpec { Mode = "Arcade word rescue", Language = result.Spec.Language, Text = Curriculum.Repeat(string.Join(" ", result.MissedWords.Take(10)), 5) })));
@@ -65,13 +65,13 @@ public partial class MainWindow
     private void AddVoiceSettings(StackPanel root)
     {
         root.Children.Add(Ui.Text("OFFLINE READ ALOUD", 18, true, "AccentBrush")); root.Children.Add(Ui.Toggle("Read lesson instructions aloud", Pref.ReadAloud, v => { Pref.ReadAloud = v; if (!v) speech.Stop(); Save(); }));
-        var voices = speech.Voices; if (voices.Count == 0) root.Children.Add(Ui.Text("No offline Windows voice was found. Visual guidance works normally.", 14, foreground: "MutedBrush"));
+        var voices = speech.Voices; if (voices.Count == 0) root.Children.Add(Ui.Text("No offline Windows voice was found. Visual guidance works normally.", 14, color: "MutedBrush"));
         else root.Children.Add(Ui.Combo(voices.Select(v=>v.Name), voices.FirstOrDefault(v=>v.Id==Pref.VoiceId)?.Name ?? voices[0].Name, name => { Pref.VoiceId = voices.First(v=>v.Name==name).Id; Save(); }));
         // Labels follow the sign of the saved rate, so any negative value shows Slow. Choosing a
         // label stores -2, 0 or 3.
         root.Children.Add(Ui.Combo(["Slow", "Normal", "Fast"], Pref.VoiceRate < 0 ? "Slow" : Pref.VoiceRate > 0 ? "Fast" : "Normal", s => { Pref.VoiceRate = s == "Slow" ? -2 : s == "Fast" ? 3 : 0; Save(); }));
         root.Children.Add(Ui.Button("Test voice", () => SpeakPrompt("Welcome to VelreRa. Accuracy comes before speed.", "English")));
-        root.Children.Add(Ui.Text("Uses only installed Windows voices, with no internet or paid AI. Urdu narration needs an installed Urdu voice. Voice volume follows Sound volume.", 13, foreground: "MutedBrush"));
+        root.Children.Add(Ui.Text("Uses only installed Windows voices, with no internet or paid AI. Urdu narration needs an installed Urdu voice. Voice volume follows Sound volume.", 13, color: "MutedBrush"));
     }
 
     private static Image BrandImage(string asset, double size)
@@ -133,14 +133,14 @@ public partial class MainWindow
         var urduSlogan=Ui.Text("سب کے لیے مفت — سیکھیں، مشق کریں اور آگے بڑھیں۔", 23, true, "AccentBrush"); urduSlogan.FlowDirection=FlowDirection.RightToLeft;
         page.Children.Add(Ui.Card(Ui.Stack(
             Ui.Text("Free for students. Free for everyone.", 25, true, "TextBrush"),
-            Ui.Text("Students, teachers, families and professionals can use every lesson, typing test and game for free. No ads, subscription or paid lesson unlocks.", 16, foreground: "TextBrush"),
+            Ui.Text("Students, teachers, families and professionals can use every lesson, typing test and game for free. No ads, subscription or paid lesson unlocks.", 16, color: "TextBrush"),
             urduSlogan,
-            Ui.Text("Learning and progress work offline. Opening the website is optional and uses your browser.", 14, foreground: "MutedBrush"))));
+            Ui.Text("Learning and progress work offline. Opening the website is optional and uses your browser.", 14, color: "MutedBrush"))));
 
         page.Children.Add(Ui.Card(Ui.Stack(
             Ui.Text("Meet the developer", 23, true, "TextBrush"),
-            Ui.Text("Dratelor is the developer behind Renvirio Network Labs, creating learning tools, Android apps, Windows utilities and original games. VelreRa brings English, Urdu and numeric practice together to help learners build useful computer skills.", 16, foreground: "TextBrush"),
-            Ui.Text("This academy is offered freely so more people can learn, practise and grow with confidence.", 16, foreground: "TextBrush"),
+            Ui.Text("Dratelor is the developer behind Renvirio Network Labs, creating learning tools, Android apps, Windows utilities and original games. VelreRa brings English, Urdu and numeric practice together to help learners build useful computer skills.", 16, color: "TextBrush"),
+            Ui.Text("This academy is offered freely so more people can learn, practise and grow with confidence.", 16, color: "TextBrush"),
             Ui.Row(WebsiteButton("Visit zenonetwork.example ↗", BrandWebsite, true), WebsiteButton("Explore all Renvirio projects ↗", BrandCatalog)))));
 
         page.Children.Add(Ui.Text("MORE FROM RENVIRIO NETWORK LABS", 17, true, "AccentBrush"));
@@ -151,8 +151,8 @@ public partial class MainWindow
             ("Games & creative projects", "Renvirio Picture Escape • Renvirio World Racing • Renvirio Adventure • Renvirio Eclipse Protocol • Renvirio YouTube AI Auto Studio")
         };
 
-        foreach (var project in projects) page.Children.Add(Ui.Card(Ui.Stack(Ui.Text(project.Heading, 21, true, "TextBrush"), Ui.Text(project.Detail, 16, foreground: "TextBrush"), WebsiteButton("See projects on the website ↗", BrandCatalog)), 22));
-        page.Children.Add(Ui.Text("Project availability and platforms are listed on the website. The full catalog is the current source for new releases.", 13, foreground: "MutedBrush"));
+        foreach (var project in projects) page.Children.Add(Ui.Card(Ui.Stack(Ui.Text(project.Heading, 21, true, "TextBrush"), Ui.Text(project.Detail, 16, color: "TextBrush"), WebsiteButton("See projects on the website ↗", BrandCatalog)), 22));
+        page.Children.Add(Ui.Text("Project availability and platforms are listed on the website. The full catalog is the current source for new releases.", 13, color: "MutedBrush"));
         SetPage(page);
     }
 
@@ -173,9 +173,9 @@ public partial class MainWindow
         var card = Ui.Card(Ui.Stack(
             Ui.Text(FingerCopy("START HERE · BASIC FINGER TRAINING", "یہاں سے شروع کریں · انگلیوں کی بنیادی تربیت"), compact ? 15 : 18, true, "AccentBrush"),
             Ui.Text("A  S  D  F     |     J  K  L  ;", compact ? 23 : 27, true, "TextBrush"),
-            Ui.Text(FingerCopy("Four fingers on each hand. Watch the movement, practise only the keys you have learned, then take that stage's speed test.", "دونوں ہاتھوں کی چار چار انگلیاں۔ پہلے حرکت دیکھیں، صرف سکھائی گئی کیز کی مشق کریں، پھر اسی مرحلے کا رفتار ٹیسٹ دیں۔"), 13, foreground: "MutedBrush"),
+            Ui.Text(FingerCopy("Four fingers on each hand. Watch the movement, practise only the keys you have learned, then take that stage's speed test.", "دونوں ہاتھوں کی چار چار انگلیاں۔ پہلے حرکت دیکھیں، صرف سکھائی گئی کیز کی مشق کریں، پھر اسی مرحلے کا رفتار ٹیسٹ دیں۔"), 13, color: "MutedBrush"),
             Ui.Button(FingerCopy("Start basic finger training →", "بنیادی فنگر ٹریننگ شروع کریں ←"), () => Navigate("Finger Training"), true),
-            Ui.Text(FingerCopy($"{complete}/{stages.Count} stages passed · Suggested: {recommended.Number:00} · {recommended.Title}", $"{stages.Count} میں سے {complete} مراحل مکمل · اگلا مرحلہ: {recommended.Number:00} · {recommended.Title}"), 12, foreground: "MutedBrush")), compact ? 16 : 20);
+            Ui.Text(FingerCopy($"{complete}/{stages.Count} stages passed · Suggested: {recommended.Number:00} · {recommended.Title}", $"{stages.Count} میں سے {complete} مراحل مکمل · اگلا مرحلہ: {recommended.Number:00} · {recommended.Title}"), 12, color: "MutedBrush")), compact ? 16 : 20);
         AutomationProperties.SetName(card, "Basic finger training course entry");
         return card;
     }

@@ -24,14 +24,14 @@ public partial class MainWindow : Window
             var from = Curriculum.PeriodStart(period, DateTime.Today); var to = DateTime.Today.AddDays(1);
             // Minutes count both typing and word-game sessions in the half-open range from the
             // period start up to tomorrow's midnight, so all of today is included.
-            double minutes = Profile.History.Where(r => r.When>=from && r.When<to).Sum(r => r.Seconds)/60.0 + Profile.ArcadeHistory.Where(r => r.When>=from && r.When<to).Sum(r => r.Seconds)/60.0;
+            double minutes = Profile.History.Where(r => InPeriod(r, from, to)).Sum(r => r.DurationSeconds)/60.0 + Profile.ArcadeHistory.Where(r => InPeriod(r, from, to)).Sum(r => r.DurationSeconds)/60.0;
             // Only the daily goal follows the preference. The weekly goal is fixed at 60 minutes
             // and the monthly goal at 240.
             int goal = period == "Daily" ? Pref.DailyGoalMinutes : period == "Weekly" ? 60 : 240;
             // The value is clamped to the goal so the bar stays full rather than overflowing once
             // the goal is passed.
             var bar = new ProgressBar{Maximum=goal,Value=Math.Min(goal,minutes),Margin=new Thickness(0,8,0,12)};
-            page.Children.Add(Ui.Card(Ui.Stack(Ui.Text(period + " challenge",24,true,"TextBrush"),Ui.Text($"{minutes:F1} / {goal} practice minutes   •   {(minutes >= goal ? "Goal complete ✓" : "Keep your rhythm")}",16),bar,Ui.Button("Play " + period.ToLowerInvariant() + " passage",()=>Play(period), true)),22));
+            page.Children.Add(Ui.Card(Ui.Stack(Ui.Text(period + " challenge",24,true,"TextBrush"),Ui.Text($"{minutes:F1} / {goal} practice minutes   •   {(minutes >= goal ? "Goal complete ✓" : "Keep your rhythm")}",16),bar,Ui.Button("Play " + period.ToLowerInvariant() + " passage",()=>StartChallenge(period), true)),22));
         }
         SetPage(page);
     }

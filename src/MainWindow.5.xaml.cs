@@ -157,7 +157,7 @@ public partial class MainWindow : Window
   // session today leaves it as it is.
   if(result.Attempts>=20){Profile.Xp+=success?25:10;Profile.Level=1+Profile.Xp/500;var today=DateTime.Today;if(Profile.LastPracticeDate.Date!=today){Profile.Streak=Profile.LastPracticeDate.Date==today.AddDays(-1)?Profile.Streak+1:1;Profile.LastPracticeDate=today;}}
   // Each achievement Id is added only once.
-  void A(bool ok,string id){if(ok&&!Profile.Achievements.Any(a=>a.Id==id))Profile.Achievements.Add(new Achievement{Id=id,UnlockedAt=DateTime.Now});}
+  void A(bool ok,string id){if(ok&&!Profile.Achievements.Contains(id))Profile.Achievements.Add(id);}
   A(Profile.CompletedLessonIds.Count>=1,"First lesson");A(Profile.CompletedLessonIds.Count>=10,"Ten lessons");A(Profile.CompletedLessonIds.Count>=50,"Fifty lessons");A(Profile.BestWpm>=30,"30 WPM");A(Profile.BestWpm>=60,"60 WPM");A(Profile.BestAccuracy>=98,"Precision 98%");A(Profile.Streak>=7,"Seven-day streak");A(Profile.CampaignStars.Count>=10,"World explorer");A(Profile.CampaignStars.Count>=100,"100-stage champion");
   Save();NavColumn.Width=new GridLength(218);Navigation.Visibility=Visibility.Visible;
   var p=Ui.Stack(Header(success?"Session complete. Well done!":"Practice recorded. Keep building.",spec.Mode,false));

@@ -60,7 +60,7 @@ public partial class MainWindow : Window
         Check(contrastProfile.Theme=="High contrast","High contrast survives appearance upgrade");
         Navigate("Renvirio Network Labs"); await Snap("27-renvirio-network-labs");
         var developerLinks=Descendants<Button>(MainContent).Where(b=>b.Tag is Uri).ToArray();
-        Check(developerLinks.Length>=2 && developerLinks.All(b=>b.Tag is Uri uri && uri.Scheme=="https" && uri.Host=="developer.example"),"Developer and complete catalog links use the owner website");
+        Check(developerLinks.Length>=2 && developerLinks.All(b=>b.Tag is Uri uri && uri.Scheme=="https" && uri.Host=="zenonetwork.example"),"Developer and complete catalog links use the owner website");
 
         foreach(var item in new[]{("Lesson Library","02-lessons"),("Keyboard Lab","03-keyboard"),("Smart Tutor","04-smart"),("Speed & Exam","05-tests"),("Game Arcade","06-arcade"),("100-Level Journey","07-campaign"),("Challenges","08-challenges"),("Analytics","09-analytics"),("Achievements","10-achievements"),("Classroom","11-classroom"),("Settings","12-settings"),("Profiles","13-profiles")}) { Navigate(item.Item1); await Snap(item.Item2); }
         Start(new SessionSpec { Text="a < > ?\n1.25", Mode="English QA" });

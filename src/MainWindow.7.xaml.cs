@@ -147,8 +147,8 @@ public partial class MainWindow
     readonly SoundService sounds = new();
     string page = "Dashboard";
     readonly Dictionary<string,Button> nav = new();
-    static readonly Uri BrandWebsite = new("https://typing-academy.example/");
-    static readonly Uri BrandCatalog = new("https://typing-academy.example/products/");
+    static readonly Uri BrandWebsite = new("https://zenonetwork.example/");
+    static readonly Uri BrandCatalog = new("https://zenonetwork.example/products/");
     static readonly string[] GameDescriptions =
     {
         "Beat your recorded ghost on a glowing 3D course. Accurate keys move your car.",

@@ -35,6 +35,41 @@ public sealed class HandCoach
     public Vector TravelOffset { get; private set; }
     public bool IsAnimating => fingers.Values.Any(f => f.Travel.HasAnimatedProperties || f.Face.HasAnimatedProperties);
 
+    /// <summary>
+    /// Lays out both hands on a 600 × 330 canvas, the right hand mirroring the left. Every host
+    /// scales it with a Viewbox, so the canvas needs a fixed size. With reduced motion the reach is
+    /// drawn but never animated.
+    /// </summary>
+    public HandCoach(bool reduced)
+    {
+        this.reduced = reduced;
+        Canvas = new() { Width = 600, Height = 330 };
+        Palm("M 28,150 L 246,150 Q 270,180 250,230 Q 215,275 140,275 Q 50,270 30,215 Z");
+        Palm("M 572,150 L 354,150 Q 330,180 350,230 Q 385,275 460,275 Q 550,270 570,215 Z");
+        AddFinger("Left pinky", "A", 30, 70, 80, -8);
+        AddFinger("Left ring", "S", 84, 48, 100, -4);
+        AddFinger("Left middle", "D", 138, 38, 110);
+        AddFinger("Left index", "F", 192, 50, 100, 4);
+        AddFinger("Left thumb", "Space", 244, 150, 64, 38);
+        AddFinger("Right thumb", "Space", 304, 150, 64, -38);
+        AddFinger("Right index", "J", 356, 50, 100, -4);
+        AddFinger("Right middle", "K", 410, 38, 110);
+        AddFinger("Right ring", "L", 464, 48, 100, 4);
+        AddFinger("Right pinky", "Oem1", 518, 70, 80, 8);
+        reachPath = new() { StrokeThickness = 3, StrokeDashArray = [2, 1], IsHitTestVisible = false, Visibility = Visibility.Hidden };
+        reachPath.SetResourceReference(Shape.StrokeProperty, "AccentBrush");
+        arrowHead = new() { IsHitTestVisible = false, Visibility = Visibility.Hidden };
+        arrowHead.SetResourceReference(Shape.FillProperty, "AccentBrush");
+        target = new() { Width = 12, Height = 12, StrokeThickness = 2, IsHitTestVisible = false, Visibility = Visibility.Hidden };
+        target.SetResourceReference(Shape.StrokeProperty, "Accent2Brush");
+        Canvas.Children.Add(reachPath); Canvas.Children.Add(arrowHead); Canvas.Children.Add(target);
+        Add(leftHeading = Label("LEFT HAND  ·  A  S  D  F", 14), 30, 8);
+        Add(rightHeading = Label("RIGHT HAND  ·  J  K  L  ;", 14), 356, 8);
+        Add(instruction = Label("", 15), 30, 282);
+        Add(reachLabel = Label("", 12), 30, 306);
+        Canvas.Unloaded += OnUnloaded;
+    }
+
     private static TextBlock Label(string text, double size)
     {
         TextBlock label = new() { Text = text, FontSize = size, FontWeight = FontWeights.Bold, FontFamily = new("Segoe UI, Nirmala UI") };
