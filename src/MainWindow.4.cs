@@ -14,12 +14,15 @@ namespace VelreRa
     {
         sealed class TestSettings { public bool Backspace, Blind, SuddenDeath, Exam, Punctuation, Numbers; }
 
+        sealed record LessonItem(Lesson Lesson, string Label);
+        ListBox list = new(); TextBlock details = new();
+        void FillLessons(string language, string query, string category, bool onlyOpen) => list.ItemsSource = lessons.Where(l => LessonMatches(l, language, category, query.Trim(), onlyOpen)).Select(l => new LessonItem(l, (Profile.CompletedLessonIds.Contains(l.Id) ? "✓  " : "") + l.Title + "  •  " + l.Category)).ToList();
         void ShowLessonDetails(ListBox list, TextBlock details) { if (list.SelectedItem is LessonItem item) details.Text = $"{item.Lesson.FocusKeys}  •  Accuracy goal {item.Lesson.RequiredAccuracy}%  •  {item.Lesson.RequiredWpm} WPM"; }
         void StartSelectedLesson(ListBox list) { if (list.SelectedItem is LessonItem item) StartLesson(item.Lesson); }
         void SwitchLessonSet(bool numeric) => ShowLessons(!numeric);
-        bool LessonMatches(Lesson l, string language, string category, string query, ToggleButton onlyOpen)
+        bool LessonMatches(Lesson l, string language, string category, string query, bool onlyOpen)
         {
-            return l.Language == language && (category == "All categories" || l.Category == category) && (query.Length == 0 || string.Concat(l.Title, " ", l.FocusKeys, " ", l.Category).Contains(query, StringComparison.OrdinalIgnoreCase)) && (!onlyOpen.IsChecked.GetValueOrDefault() || !Profile.CompletedLessonIds.Contains(l.Id));
+            return l.Language == language && (category == "All categories" || l.Category == category) && (query.Length == 0 || string.Concat(l.Title, " ", l.FocusKeys, " ", l.Category).Contains(query, StringComparison.OrdinalIgnoreCase)) && (!onlyOpen || !Profile.CompletedLessonIds.Contains(l.Id));
         }
 
         SessionSpec BuildTest(TestSettings o, int seconds = 0, int words = 120, string mode = "Speed Test")

@@ -112,15 +112,15 @@ public partial class MainWindow : Window
         // always refer to this page's list.
         list = new();list.Height=420;list.Background=Ui.B("BgBrush");list.Foreground=Ui.B("TextBrush");list.BorderBrush=Ui.B("LineBrush");list.FontSize=17;list.Padding=new Thickness(10);list.DisplayMemberPath="Label";VirtualizingPanel.SetIsVirtualizing(list,true);ScrollViewer.SetCanContentScroll(list,true);
         details=Ui.Text("Select a lesson, then start.", 16, color: "MutedBrush");
-        list.SelectionChanged+=(_,_)=>{if(list.SelectedItem is Lesson l)details.Text=$"{l.Category} • Learner step {l.Order:00} • {(l.CanStart(Profile)?"Open":"Complete the path in order")}\n{l.Objective}";};
-        list.MouseDoubleClick+=(_,_)=>{if(list.SelectedItem is Lesson l)StartLesson(l);};
+        list.SelectionChanged+=(_,_)=>ShowLessonDetails(list,details);
+        list.MouseDoubleClick+=(_,_)=>StartSelectedLesson(list);
         search.TextChanged+=(_,_)=>FillLessons(lessonLanguage,search.Text,(category.SelectedItem as string)??"All categories",only.IsChecked==true);
         category.SelectionChanged+=(_,_)=>FillLessons(lessonLanguage,search.Text,(category.SelectedItem as string)??"All categories",only.IsChecked==true);
         // The checked state is passed explicitly for each toggle event. A missing category
         // selection counts as "All categories".
         only.Checked+=(_,_)=>FillLessons(lessonLanguage,search.Text,(category.SelectedItem as string)??"All categories",true);
         only.Unchecked+=(_,_)=>FillLessons(lessonLanguage,search.Text,(category.SelectedItem as string)??"All categories",false);
-        c.Children.Add(list);c.Children.Add(details);c.Children.Add(Ui.Button("Start selected lesson →",()=>{if(list.SelectedItem is Lesson l)StartLesson(l);},true));c.Children.Add(Ui.Button(numeric?"← "+Pref.Language+" lessons":"Numbers / NumPad lessons",()=>ShowLessons(!numeric)));
+        c.Children.Add(list);c.Children.Add(details);c.Children.Add(Ui.Button("Start selected lesson →",()=>StartSelectedLesson(list),true));c.Children.Add(Ui.Button(numeric?"← "+Pref.Language+" lessons":"Numbers / NumPad lessons",()=>SwitchLessonSet(numeric)));
         FillLessons(lessonLanguage,"","All categories",false);SetPage(c);
     }
 }

@@ -99,34 +99,27 @@ public partial class MainWindow
     {
         var page = Ui.Stack(Header("Your pace. Your challenge.",
             "Real timers, word-count tests, blind keyboard, sudden death, exam controls and your own text.", true));
-        // These locals are captured by every start button and read at click time, so toggles
+        // One TestSettings is captured by every start button and read at click time, so toggles
         // changed later still apply. Nothing here writes them back to Pref. Sudden death, exam,
         // punctuation and numbers start off on each visit.
-        var back = Pref.Backspace; var blind = Pref.BlindKeyboard; var sudden = false; var exam = false; var punctuation = false; var numbers = false;
-        page.Children.Add(Ui.Row(Ui.Toggle("Backspace", back, v => back = v), Ui.Toggle("Blind keyboard", blind, v => blind = v), Ui.Toggle("Sudden death", false, v => sudden = v), Ui.Toggle("Exam mode", false, v => exam = v)));
-        page.Children.Add(Ui.Row(Ui.Toggle("Punctuation", false, v => punctuation = v), Ui.Toggle("Numbers", false, v => numbers = v)));
+        var o = new TestSettings { Backspace = Pref.Backspace, Blind = Pref.BlindKeyboard };
+        page.Children.Add(Ui.Row(Ui.Toggle("Backspace", o.Backspace, v => o.Backspace = v), Ui.Toggle("Blind keyboard", o.Blind, v => o.Blind = v), Ui.Toggle("Sudden death", false, v => o.SuddenDeath = v), Ui.Toggle("Exam mode", false, v => o.Exam = v)));
+        page.Children.Add(Ui.Row(Ui.Toggle("Punctuation", false, v => o.Punctuation = v), Ui.Toggle("Numbers", false, v => o.Numbers = v)));
         var times = new WrapPanel();
-        foreach (var m in new[] { 1, 3, 5, 10, 15, 30 }) times.Children.Add(Ui.Button(m + " min", () =>
-        { var spec = Practice(m + " minute test", null, m * 60); spec.Backspace = back; spec.BlindKeyboard = blind; spec.SuddenDeath = sudden; spec.Punctuation = punctuation; spec.Numbers = numbers; spec.IsExam = exam; Start(spec); }, true));
+        foreach (var m in new[] { 1, 3, 5, 10, 15, 30 }) times.Children.Add(Ui.Button(m + " min", () => StartTimedTest(o, m), true));
         page.Children.Add(times);
         var custom = new TextBox { Text = "5", Width = 80 };
         page.Children.Add(Ui.Row(Ui.Text("Custom minutes"), custom,
-            Ui.Button("Start custom", () => { if (double.TryParse(custom.Text, out var m) && m is >= 1 and <= 30) { var spec = Practice($"{m:0} minute test", null, (int)(m * 60)); spec.Backspace = back; spec.BlindKeyboard = blind; spec.SuddenDeath = sudden; spec.Punctuation = punctuation; spec.Numbers = numbers; spec.IsExam = exam; Start(spec); } })));
+            Ui.Button("Start custom", () => StartTimedTest(o, custom))));
         var words = new WrapPanel();
-        foreach (var count in new[] { 10, 25, 50, 100 }) words.Children.Add(Ui.Button(count + " words", () =>
-        { var spec = Practice(count + " word test", null, 0, count); spec.Backspace = back; spec.BlindKeyboard = blind; spec.SuddenDeath = sudden; spec.Punctuation = punctuation; spec.Numbers = numbers; spec.IsExam = exam; Start(spec); }));
+        foreach (var count in new[] { 10, 25, 50, 100 }) words.Children.Add(Ui.Button(count + " words", () => StartWordTest(o, count)));
         page.Children.Add(words);
-        // The ghost race carries only the backspace setting over from the toggles above.
-        page.Children.Add(Ui.Button("Personal-best ghost race", () => { var spec = Practice("Ghost race", null, 60); spec.Backspace = back; spec.Ghost = GhostRaceService.Best(Profile); Start(spec); }));
+        page.Children.Add(Ui.Button("Personal-best ghost race", () => StartGhostRace(o)));
         page.Children.Add(Ui.Text("YOUR OWN PRACTICE TEXT", 21, true));
         var textBox = new TextBox { Height = 140, AcceptsReturn = true, AcceptsTab = true, TextWrapping = TextWrapping.Wrap,
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto, MaxLength = 100_000 };
         page.Children.Add(textBox);
-        page.Children.Add(Ui.Row(Ui.Button("Import UTF-8 text file", () => ImportText(textBox)), Ui.Button("Practice this text", () =>
-        {
-            if (PlainText(textBox.Text).Length < 5) { ToastText("Enter or import at least five words."); return; }
-            var spec = Practice("My practice text", PlainText(textBox.Text)); spec.Backspace = back; spec.BlindKeyboard = blind; spec.SuddenDeath = sudden; spec.Punctuation = punctuation; spec.Numbers = numbers; spec.IsExam = exam; Start(spec);
-        }, true)));
+        page.Children.Add(Ui.Row(Ui.Button("Import UTF-8 text file", () => LoadPracticeFile(textBox)), Ui.Button("Practice this text", () => StartCustomText(o, textBox), true)));
         page.Children.Add(Ui.Text("Imported text is kept on this computer. In scored practice, paste and arbitrary editing are blocked. A local Test ID and digest identify your record; they are not independent certification.", 13, false, "MutedBrush"));
         SetPage(page);
     }
