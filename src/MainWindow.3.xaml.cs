@@ -13,6 +13,10 @@ namespace VelreRa;
 
 public partial class MainWindow : Window
 {
+    sealed partial record FingerStageChoice
+    {
+        public FingerStageChoice(FingerCourseStage stage) : this(stage, $"{stage.Number:00} · {stage.Title}") { }
+    }
     void ShowFingerCourse(string stageId = null)
     {
         // A full stop clears the previous page's timer, demo and picker before this page replaces
@@ -29,8 +33,8 @@ public partial class MainWindow : Window
         // An id that is not in this language's stage list falls back to the recommended stage.
         var current = stages.FirstOrDefault(stage => stage.Id == selected) ?? recommended;
         var choices = stages.Select(stage => new FingerStageChoice(stage)).ToList();
-        // A stage with no recorded speed counts as 0 WPM, so it is not passed.
-        var passed = stages.Count(stage => Profile.CourseHighWpm.GetValueOrDefault(stage.Id) >= 60);
+        // A stage counts once its speed test is passed.
+        var passed = stages.Count(stage => FingerCourse.Progress(Profile, stage).TestPassed);
         var root = Ui.Stack(
             Ui.Text(FingerCopy("Basic finger training — start here", "انگلیوں کی بنیادی تربیت — یہاں سے شروع کریں"), 28, true, "TextBrush"),
             Ui.Text(FingerCopy("1. Watch the finger path   2. Practise the same keys   3. Test your speed",
@@ -44,9 +48,8 @@ public partial class MainWindow : Window
         foreach (var group in stages.GroupBy(stage => stage.Group))
         {
             var first = group.First();
-            // A section counts every stage with any recorded speed, even one below the 60 WPM pass
-            // mark.
-            var completed = group.Count(stage => Profile.CourseHighWpm.ContainsKey(stage.Id));
+            // A section counts the stages whose speed test is passed.
+            var completed = group.Count(stage => FingerCourse.Progress(Profile, stage).TestPassed);
             var button = Ui.Button($"{group.Key}  ({completed}/{group.Count()})", () =>
             {
                 // Changing the picker index triggers its SelectionChanged handler, which builds
@@ -97,7 +100,7 @@ public partial class MainWindow : Window
             fingerTestSeconds switch { 120 => "2 minutes", 180 => "3 minutes", 300 => "5 minutes", _ => "1 minute" }, null);
         duration.MinWidth = 130;
         AutomationProperties.SetName(duration, "Finger training test duration");
-        duration.SelectionChanged += (_, _) => fingerTestSeconds = DurationChoice.Seconds(duration.SelectedIndex);
+        duration.SelectionChanged += (_, _) => fingerTestSeconds = duration.SelectedIndex switch { 1 => 120, 2 => 180, 3 => 300, _ => 60 };
 
         // These lambdas capture the local current, which Build reassigns. The buttons therefore
         // start the stage on screen, not the one chosen when the page was built.
@@ -132,16 +135,23 @@ public partial class MainWindow : Window
             current = candidate;
             fingerCourseSelections[selectionKey] = candidate.Id;
             fingerStagePicker.SelectedIndex = Math.Max(0, choices.FindIndex(choice => choice.Stage.Id == candidate.Id));
-            stageTitle.Text = language == "Urdu" ? candidate.TitleUrdu : candidate.Title;
+            stageTitle.Text = candidate.Title;
             newKeys.FlowDirection = (language is "Urdu" or "Roman Urdu" or "Hindi" or "") ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
-            newKeys.Text = candidate.NewKeys + " · " + string.Join(" ", candidate.KeyIds.Select(id => FingerKeyCaption(candidate, id)));
-            stageInstruction.Text = language == "Urdu" ? candidate.UrduInstruction : candidate.English;
-            mastery.Text = FingerCopy($"{candidate.Group} · {candidate.Lessons * candidate.ExercisesPerLesson} practice sections · pass: 60 WPM / 27 min.",
-                $"{candidate.Group} · {candidate.Lessons * candidate.ExercisesPerLesson} مشقیں · منظوری: 60 الفاظ فی منٹ / 27 منٹ۔");
+            // Stages without new keys demonstrate their DemoKeys instead.
+            var demonstratedKeys=candidate.NewKeys.Count>0?candidate.NewKeys:candidate.DemoKeys;
+            // At most 14 captions are shown inline. The total count is appended when there are more,
+            // and the tooltip lists every key.
+            newKeys.Text=FingerCopy("NEW / FOCUS KEYS: ","نئی / توجہ کی کیز: ")+string.Join("   ",demonstratedKeys.Take(14).Select(id=>FingerKeyCaption(candidate,id)));
+            if(demonstratedKeys.Count>14)newKeys.Text+=FingerCopy($"  ·  {demonstratedKeys.Count} keys",$"  ·  {demonstratedKeys.Count} کیز");
+            newKeys.ToolTip=string.Join("   ",demonstratedKeys.Select(id=>FingerKeyCaption(candidate,id)));
+            if(candidate.Shift||candidate.AltGr)newKeys.Text+="   ·   "+(candidate.Shift?"Shift ":"")+(candidate.AltGr?"AltGr":"");
+            stageInstruction.Text = candidate.Instruction;
+            var progress=FingerCourse.Progress(Profile,candidate);
+            mastery.Text=FingerCopy($"{candidate.Group} · Practice: {(progress.PracticeCompleted?"complete":"to do")} · Test: {(progress.TestPassed?"passed":"to do")} · Test goal {candidate.RequiredAccuracy}% accuracy / {candidate.RequiredWpm:0.#} WPM / at least {candidate.MinimumTestCharacters} correct characters · Best test {progress.BestWpm:0.#} WPM",$"{candidate.Group} · مشق: {(progress.PracticeCompleted?"مکمل":"باقی")} · ٹیسٹ: {(progress.TestPassed?"کامیاب":"باقی")} · ٹیسٹ کا ہدف {candidate.RequiredAccuracy}% درستگی / {candidate.RequiredWpm:0.#} WPM / کم از کم {candidate.MinimumTestCharacters} درست حروف · بہترین ٹیسٹ {progress.BestWpm:0.#} WPM");
             // Passing true keeps fingerStagePicker. The section buttons and the picker handler
             // still refer to it after a stage switch.
             StopFingerCourseDemo(true);
-            demoBody.Content = new FingerCourseDemoView(this, candidate);
+            demoBody.Content = FingerCourseDemoView(candidate, root);
             // Setting map.SelectedIndex raises SelectionChanged. The flag makes the map and picker
             // handlers ignore this change while it is applied.
             selecting = true; map.SelectedIndex = Math.Max(0, choices.FindIndex(choice => choice.Stage.Id == candidate.Id)); selecting = false;
@@ -160,15 +170,14 @@ public partial class MainWindow : Window
         };
         var arrows = Ui.Row(Ui.Button(FingerCopy("← Previous step", "پچھلا مرحلہ →"), () =>
             {
-                var previous = FingerCourse.Previous(current, Profile, language);
+                var previous = stages.TakeWhile(stage => stage.Id != current.Id).LastOrDefault();
                 if (previous != null) Build(previous);
             }, false),
             Ui.Button(FingerCopy("Suggested step", "تجویز کردہ مرحلہ"), () => Build(recommended), false),
             Ui.Button(FingerCopy("Next step →", "اگلا مرحلہ ←"), () =>
             {
-                // Next only moves on when the current stage is unlocked. Otherwise the button does
-                // nothing.
-                var next = FingerCourse.Unlocked(current, Profile, language) ? FingerCourse.Next(current) : null;
+                // On the last stage the button does nothing.
+                var next = stages.SkipWhile(stage => stage.Id != current.Id).Skip(1).FirstOrDefault();
                 if (next != null) Build(next);
             }, false));
         root.Children.Add(arrows);
@@ -180,10 +189,9 @@ public partial class MainWindow : Window
         courseMap.SetResourceReference(Control.ForegroundProperty, "TextBrush");
         root.Children.Add(courseMap);
         root.Children.Add(Ui.Row(Ui.Button(FingerCopy("Keyboard controls & NumPad →", "کنٹرول کیز اور نمبر پیڈ ←"),
-            () => { SetPage(BuildKeyboardGuidePage()); }, false),
+            () => Navigate("Keyboard Lab"), false),
             Ui.Button(FingerCopy("Numbers / NumPad lessons →", "اعداد / نمبر پیڈ کے اسباق ←"),
-                () => ShowFingerCourse(stages.Concat(FingerCourse.KeyStages(language).Concat(FingerCourse.SmashStages(language)))
-                    .First(stage => stage.Id.Contains("number", StringComparison.Ordinal)).Id), false)));
+                () => ShowFingerCourse(stages.First(stage => stage.Id.Contains("number", StringComparison.Ordinal)).Id), false)));
 
         root.Children.Add(Ui.Text(FingerCopy("The app shows which finger to use; a standard keyboard cannot check which physical finger pressed the key. Slow, correct practice builds the habit.",
             "ایپ درست انگلی کی رہنمائی کرتی ہے؛ عام کی بورڈ یہ نہیں جانچ سکتا کہ آپ نے کون سی انگلی استعمال کی۔ آہستہ اور درست مشق سے عادت بنائیں۔"), 12, false, "MutedBrush"));
@@ -214,6 +222,49 @@ public partial class MainWindow : Window
         // remembered as the selection.
         fingerCourseSelections[Profile.Id + "|" + stage.Language] = stage.Id;
         page = "Finger Training"; var spec = FingerCourse.BuildSpec(stage, test, seconds); spec.BackspaceAllowed = Pref.Backspace; spec.Blind = false; Start(spec);
+    }
+
+    /// <summary>
+    /// The animated demonstration of one stage. StopFingerCourseDemo clears the stage and the page
+    /// root, so both are set again first: RenderFingerDemoKey needs the stage, and the timer runs
+    /// only while root is the page on screen.
+    /// </summary>
+    FrameworkElement FingerCourseDemoView(FingerCourseStage selected, FrameworkElement root)
+    {
+        fingerCourseStage=selected; fingerCourseRoot=root;
+        var panel=Ui.Stack(Ui.Text(FingerCopy("1 · WATCH: HOME → KEY → HOME","۱ · دیکھیں: بنیادی جگہ ← کی ← بنیادی جگہ"),14,true,"AccentBrush"),Ui.Text(selected.Numeric?FingerCopy("NUMPAD HOME: Index 4 · Middle 5 · Ring 6 · Thumb 0 · Pinky + / Enter","نمبر پیڈ: شہادت 4 · درمیانی 5 · ساتھ والی 6 · انگوٹھا 0 · چھوٹی + / Enter"):FingerCopy("Left hand: A S D F     |     Right hand: J K L ;     |     Thumbs: Space","بایاں ہاتھ: A S D F     |     دایاں ہاتھ: J K L ;     |     انگوٹھے: Space"),13,true,"TextBrush"));
+        fingerDemoReadout=Ui.Text("",14,true,"Accent2Brush");
+        AutomationProperties.SetName(fingerDemoReadout,"Finger demonstration current key");
+        AutomationProperties.SetLiveSetting(fingerDemoReadout,AutomationLiveSetting.Polite);
+        panel.Children.Add(fingerDemoReadout);
+        fingerDemo=new HandCoach(Pref.ReducedMotion);
+        panel.Children.Add(new Viewbox{Child=fingerDemo.Canvas,Stretch=System.Windows.Media.Stretch.Uniform,HorizontalAlignment=System.Windows.HorizontalAlignment.Stretch,MaxHeight=260});
+        fingerDemoKeyboard=new KeyboardView(selected.Language,false,selected.Numeric||selected.KeySequence.Count>0){MaxHeight=205,HorizontalAlignment=System.Windows.HorizontalAlignment.Stretch};
+        var keyboardExpander=new Expander{Header=FingerCopy("Show the keyboard below the hands","ہاتھوں کے نیچے کی بورڈ دیکھیں"),Content=fingerDemoKeyboard,IsExpanded=false};
+        keyboardExpander.SetResourceReference(System.Windows.Controls.Control.ForegroundProperty,"TextBrush");
+        panel.Children.Add(keyboardExpander);
+        var play=Ui.Button("",ToggleFingerDemo); fingerDemoPlayButton=play;
+        // With reduced motion the demo never animates, and stepping is done only through "Next
+        // key".
+        play.IsEnabled=!Pref.ReducedMotion;
+        // Next pauses the demo first, so a running timer cannot advance the index as well.
+        var next=Ui.Button(FingerCopy("Next key →","اگلی کی ←"),()=>{PauseFingerDemo();fingerDemoIndex++;RenderFingerDemoKey();});
+        AutomationProperties.SetName(next,"Next finger demonstration key");
+        var repeatDemo=Ui.Button(FingerCopy("Replay step","مرحلہ دوبارہ دیکھیں"),()=>{PauseFingerDemo();fingerDemoIndex=0;RenderFingerDemoKey();if(!Pref.ReducedMotion)PlayFingerDemo();});
+        AutomationProperties.SetName(repeatDemo,"Replay finger demonstration");
+        // Slow is 3000 ms or more and Quick is 1800 ms or less. The values written back are 3200,
+        // 2400 and 1800.
+        var speed=Ui.Combo(new[]{"Slow","Normal","Quick"},fingerDemoMilliseconds>=3000?"Slow":fingerDemoMilliseconds<=1800?"Quick":"Normal",null);
+        speed.MinWidth=115;
+        AutomationProperties.SetName(speed,"Choose finger demonstration speed");
+        // A running timer takes the new interval at once, without a restart.
+        speed.SelectionChanged+=(_,_)=>{fingerDemoMilliseconds=speed.SelectedIndex switch{0=>3200,2=>1800,_=>2400};if(fingerDemoTimer!=null)fingerDemoTimer.Interval=TimeSpan.FromMilliseconds(fingerDemoMilliseconds);};
+        panel.Children.Add(Ui.Row(play,next,repeatDemo,speed));
+        panel.Children.Add(Ui.Text(Pref.ReducedMotion?FingerCopy("Reduced motion is on. Use Next key to study each static direction arrow.","حرکت کم کرنے کی ترتیب آن ہے۔ ہر تیر کو سمجھنے کے لیے اگلی کی دبائیں۔"):FingerCopy("Keep the other fingers at home. Return the moving finger after every reach; follow the direction arrow.","باقی انگلیاں بنیادی جگہ پر رکھیں۔ کی دبانے کے بعد انگلی واپس لائیں اور تیر کی سمت دیکھیں۔"),12,false,"MutedBrush"));
+        // The index is reset before the first key is drawn, and the play button label is refreshed
+        // afterwards. Autoplay is skipped under reduced motion.
+        fingerDemoIndex=0;RenderFingerDemoKey();UpdateFingerDemoPlayButton();if(!Pref.ReducedMotion)PlayFingerDemo();
+        return panel;
     }
 
     void RenderFingerDemoKey()

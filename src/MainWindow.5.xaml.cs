@@ -163,28 +163,27 @@ public partial class MainWindow : Window
   var p=Ui.Stack(Header(success?"Session complete. Well done!":"Practice recorded. Keep building.",spec.Mode,false));
   p.Children.Add(Ui.Row(Stat("Net speed",$"{result.Wpm:F1} WPM"),Stat("Accuracy",$"{result.Accuracy:F1}%"),Stat("Keystrokes",$"{result.Kpm:F0} KPM")));
   p.Children.Add(Ui.Card(Ui.Stack(Ui.Text($"Raw {result.RawWpm:F1} WPM   •   Errors {result.Errors}   •   Attempts {result.Attempts}   •   Backspaces {result.Backspaces}   •   Time {Time(result.DurationSeconds)}   •   Consistency {result.Consistency:F0}%",17,false,"TextBrush"),Ui.Text("Test ID: "+result.TestId,13,true,"AccentBrush"),Ui.Text(result.Eligible?"Eligible local result • digest recorded":"Practice result • "+(result.Flags.Count==0?"rankings require 15 seconds and 20 attempts":string.Join(", ",result.Flags)),13,false,"MutedBrush")),22));
-  var actions=Ui.Row(Ui.Button("Try again",()=>Launch(spec),true),Ui.Button("Save PDF report",()=>SaveReport(result,spec)),Ui.Button("Dashboard",ShowDashboard));
+  var actions=Ui.Row(Ui.Button("Try again",()=>Start(spec),true),Ui.Button("Save PDF report",()=>SavePdf(result)),Ui.Button("Dashboard",ShowDashboard));
   if(fingerStage!=null)
   {
-   actions.Children.Add(Ui.Button(spec.Language=="Urdu"?"متحرک سبق دیکھیں":"Show animated lesson",()=>Launch(new SessionSpec{Game="Finger Course",Language=spec.Language,LimitSeconds=180,RequiredAccuracy=98},"View segment")));
-   if(!spec.FingerCourseTest)actions.Children.Add(Ui.Button(spec.Language=="Urdu"?"اسی مرحلے کا رفتار ٹیسٹ":"Test these keys · 1 minute",()=>Launch(new SessionSpec{Name=(spec.Language=="Urdu"?"اردو ٹیسٹ: ":"Speed test: ")+fingerStage.Title,Mode="Finger speed test",Language=spec.Language,LimitSeconds=60,Text=FingerCourse.StageTest(spec.Language,spec.FingerCourseStageId),RequiredAccuracy=fingerStage.Accuracy,RequiredWpm=fingerStage.Wpm,RequiredKpm=fingerStage.Kpm,FingerCourseStageId=spec.FingerCourseStageId,FingerCourseTest=true,FingerStageNumber=fingerStage.Number})));
+   actions.Children.Add(Ui.Button(spec.Language=="Urdu"?"متحرک سبق دیکھیں":"Show animated lesson",()=>OpenFingerCourseStage(fingerStage.Id)));
+   if(!spec.FingerCourseTest)actions.Children.Add(Ui.Button(spec.Language=="Urdu"?"اسی مرحلے کا رفتار ٹیسٹ":"Test these keys · 1 minute",()=>StartFingerCourse(fingerStage,true,60)));
    if(spec.FingerCourseTest&&success)
    {
-    // The button is offered only if the next-numbered stage exists and its best KPM is still below
-    // that stage's requirement.
-    var next=Services.FingerCourse.Stages(spec.Language).FirstOrDefault(s=>s.Number==spec.FingerStageNumber+1&&Profile.FingerBestKpm.GetValueOrDefault(Services.FingerCourse.ProgressKey(spec.Language,s.Id))<Services.FingerCourse.RequiredKpm(s));
-    if(next!=null)actions.Children.Add(Ui.Button(spec.Language=="Urdu"?"اگلا مرحلہ →":"Next finger stage →",()=>Launch(new SessionSpec{Language=spec.Language,LimitSeconds=180,RequiredAccuracy=98},"Next finger stage")));
+    // The button is offered only if the next-numbered stage exists and its test is not passed yet.
+    var next=Services.FingerCourse.Stages(spec.Language).FirstOrDefault(s=>s.Number==fingerStage.Number+1&&!Services.FingerCourse.Progress(Profile,s).TestPassed);
+    if(next!=null)actions.Children.Add(Ui.Button(spec.Language=="Urdu"?"اگلا مرحلہ →":"Next finger stage →",()=>OpenFingerCourseStage(next.Id)));
    }
    p.Children.Add(Ui.Card(Ui.Stack(Ui.Text(spec.Language=="Urdu"?"انگلیوں کی تربیت کا نتیجہ":"FINGER TRAINING RESULT",14,true,"AccentBrush"),Ui.Text(fingerStage.Title,19,true,"TextBrush"),Ui.Text(success?spec.FingerCourseTest?spec.Language=="Urdu"?"پورے وقت کا ٹیسٹ اور مرحلے کے اہداف مکمل۔":"Full-duration stage test and goals passed.":spec.Language=="Urdu"?"مشق مکمل۔ اب انہی کلیدوں کا رفتار ٹیسٹ کریں۔":"Practice complete. Take a speed test using these same keys.":spec.Language=="Urdu"?"نتیجہ محفوظ ہے۔ مرحلہ پاس کرنے کے لیے مشق دوبارہ مکمل کریں۔":"Result saved. Complete another attempt to reach this stage's goals.",14,false,"TextBrush")),22));
   }
-  if(result.MissedWords.Count>0)actions.Children.Add(Ui.Button("Retry missed words",()=>Launch(new SessionSpec{Name="Retry missed words",Mode="Missed words",Language="English",LimitSeconds=120,Text=ReviewText(result.MissedWords),RequiredAccuracy=98})));
-  if(spec.LessonId>0){var next=lessons.FirstOrDefault(l=>l.Id==spec.LessonId+1);if(next!=null)actions.Children.Add(Ui.Button("Next lesson →",()=>Launch(next.ToSpec(Services.FingerCourse.LearningAccuracy(next.Language)))));}
+  if(result.MissedWords.Count>0)actions.Children.Add(Ui.Button("Retry missed words",()=>Start(new SessionSpec{Mode="Missed words",Language=spec.Language,LimitSeconds=120,Text=Curriculum.Repeat(string.Join(" ",result.MissedWords.Take(10)),5),RequiredAccuracy=98})));
+  if(spec.LessonId>0){var next=lessons.FirstOrDefault(l=>l.Id==spec.LessonId+1);if(next!=null)actions.Children.Add(Ui.Button("Next lesson →",()=>StartLesson(next)));}
   // The campaign ends at level 100.
-  if(spec.CampaignLevel>0&&spec.CampaignLevel<100)actions.Children.Add(Ui.Button("Next stage →",()=>Launch(new SessionSpec{Mode="Championship",Language=spec.Language,CampaignLevel=spec.CampaignLevel+1,Text=CampaignText(spec.Language,spec.CampaignLevel+1),LimitSeconds=FingerCourse.LearningLimit(spec.Language),RequiredAccuracy=FingerCourse.LearningAccuracy(spec.Language)})));
+  if(spec.CampaignLevel>0&&spec.CampaignLevel<100)actions.Children.Add(Ui.Button("Next stage →",()=>Start(Curriculum.Campaign(spec.CampaignLevel+1,spec.Language))));
   if(spec.GameCourseTrack.Length>0){
    // Game-course tracks end at stage 12.
-   if(spec.GameCourseStage<12)actions.Children.Add(Ui.Button("Next learning stage →",()=>Launch(new SessionSpec{LimitSeconds=FingerCourse.LearningLimit(spec.Language),RequiredAccuracy=FingerCourse.LearningAccuracy(spec.Language)},"Next learning stage")));
-   actions.Children.Add(Ui.Button("Choose typing skill",ShowPractice));
+   if(spec.GameCourseStage<12)actions.Children.Add(Ui.Button("Next learning stage →",()=>Start(GameLearning.Build(spec.Game,spec.Language,spec.GameCourseTrack,spec.GameCourseStage+1))));
+   actions.Children.Add(Ui.Button("Choose typing skill",()=>ShowGameStudy(spec.Game,spec.GameCourseTrack)));
   }
   p.Children.Add(actions);p.Children.Add(Ui.Text($"Goal: {spec.RequiredAccuracy}% accuracy"+(spec.RequiredWpm>0?$" / {spec.RequiredWpm:F0} WPM":"")+(spec.RequiredKpm>0?$" / {spec.RequiredKpm:F0} KPM":"")+$". {(success?"Goal achieved.":"Replay to reach the goal.")}",15));
   p.Children.Add(Ui.Card(Ui.Stack(Ui.Text("YOUR NEXT STEP",13,true,"Accent2Brush"),Ui.Text(LearningInsights.Advice(result,spec),18)),22));
