@@ -92,7 +92,7 @@ public partial class MainWindow : Window
             Ui.Button("Personalized review", () => Start(Practice("Smart Review", Curriculum.Smart(Profile, Pref.Language)))))));
         // Only assignments for classes this learner belongs to are listed. Numeric assignments
         // appear in both languages.
-        foreach (var a in data.Assignments.Where(a => (a.Language == Pref.Language || a.Language=="Numeric") && data.Classes.Any(c => c.Id == a.ClassId && c.StudentIds.Contains(Profile.Id))))
+        foreach (var a in data.Assignments.Where(a => AssignmentVisible(a) && StudentInClass(a, Profile)))
             c.Children.Add(Ui.Card(Ui.Stack(Ui.Text(a.Name, 20, bold: true), Ui.Text($"Class assignment • {a.Language} • Due {a.Due:d}"), Ui.Button("Start assignment", () => StartAssignment(a))), 22));
         c.Children.Add(Ui.Text("RECENT SESSIONS", 14, bold: true, "AccentBrush"));
         foreach (var r in Profile.History.OrderByDescending(x => x.When).Take(4)) c.Children.Add(Ui.Card(Ui.Text($"{r.When:dd MMM}   {r.Language}   {r.Mode}   •   {r.Wpm:F0} WPM / {r.Accuracy:F1}% accuracy", 14), 14));
