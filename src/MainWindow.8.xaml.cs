@@ -15,7 +15,7 @@ namespace VelreRa;
 
 public partial class MainWindow : Window
 {
-    async Task TestFingerCourseNativeNavigation(string directory, Action<bool,string> check)
+    async Task RunFingerSmoke(string directory, Action<bool,string> check)
     {
         // Preserve the learner's real saved preferences while this disposable run drives the UI.
         var originalSmokeTheme = Pref.Theme;

@@ -15,7 +15,7 @@ public partial class MainWindow
     /// Runs the finger-course self-check in Urdu and English, reporting each result through check,
     /// then puts the user's language and preferences back.
     /// </summary>
-    public async Task RunImplementation54Validation(string directory, Action<bool, string> check)
+    public async Task RunFullKeyboardSmoke(string directory, Action<bool, string> check)
     {
         // These originals are restored at the end, so every preference changed below must be
         // captured here first.
@@ -66,7 +66,7 @@ public partial class MainWindow
         check(engine.TypedLength == 1 && engine.Correct == 1 && engine.Errors == 1 && hands?.CurrentTargetKeyId.StartsWith("NumPad", StringComparison.Ordinal) == true, "A real keypad event is accepted and correcting the top-row mistake preserves its accuracy history");
         ChangeTeachingLanguage("English");
         FingerCourseStage arrows = FingerCourse.Stages("English").Single(stage => stage.Id == "navigation-arrows");
-        StartFingerCourse(arrows, physical: true);
+        StartFingerCourse(arrows, test: true);
         await WaitForTextRenderAsync();
         SessionSpec arrowSpec = engine.Spec;
         // This makes eight presses more than the opening sequence holds. With a 4-key sequence,
@@ -78,7 +78,7 @@ public partial class MainWindow
         FinishRequested();
         await WaitForTextRenderAsync();
         check(lastResult is not null && !lastResult.Completed && !FingerCourse.Passed(arrowSpec, lastResult), "Finishing a physical-key speed test early cannot pass the training stage");
-        StartFingerCourse(arrows, physical: true);
+        StartFingerCourse(arrows, test: true);
         await WaitForTextRenderAsync();
         for (int attempt = 0; attempt < 80; attempt++) KeypadKey(engine.TargetKeyAt(engine.TypedLength));
         // Tick(60) moves the timer to the full 60 seconds, so the run is recorded as a complete
