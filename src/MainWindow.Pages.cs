@@ -136,7 +136,7 @@ public partial class MainWindow
         var page = Ui.Stack(Header("Play your way to fluent typing.",
             "3D zombie survival in English and Urdu • 10 classic 3D games • 3 word adventures + calculator", true));
         var coverage = GameLearning.Coverage(Profile, Pref.Language);
-        page.Children.Add(Ui.Card(Ui.Text($"{Pref.Language} KEY COVERAGE • {coverage.Seen}/{coverage.Total} practised • {coverage.Strong} strong • Learning stages include every key, symbols, sentences and document controls.", 16, true), 22));
+        page.Children.Add(Ui.Card(Ui.Text($"{Pref.Language} KEY COVERAGE • {coverage.Practiced}/{coverage.Total} practised • {coverage.Strong} strong • Learning stages include every key, symbols, sentences and document controls.", 16, true), 22));
         page.Children.Add(Ui.Text("NEW • ZOMBIE SURVIVAL 3D", 22, true, "AccentBrush"));
         var featured = new WrapPanel();
         // This yields a single card, for the current language only.

@@ -112,10 +112,8 @@ public static class Curriculum
         // Keys are ranked by error rate. Max(1, …) avoids dividing by zero when no attempts are
         // recorded.
         var chars=p.KeyMistakes.Where(x=>x.Key.Length==1&&GameLearning.InLanguage(x.Key,language)).OrderByDescending(x=>(double)x.Value/Math.Max(1,p.KeyAttempts.GetValueOrDefault(x.Key))).Take(8).Select(x=>x.Key);
-        // For Urdu, one non-ASCII character is enough to keep a word. For English, every character
-        // must be ASCII.
-        var words=p.WordMistakes.Where(x=>language=="Urdu"?x.Key.Any(c=>c>127):x.Key.All(c=>c<127)).OrderByDescending(x=>x.Value).Take(8).Select(x=>x.Key);
-        var pats=p.PatternMistakes.Where(x=>language=="Urdu"?x.Key.Any(c=>c>127):x.Key.All(c=>c<127)).OrderByDescending(x=>x.Value).Take(6).Select(x=>x.Key);
+        var words=p.WordMistakes.Where(x=>GameLearning.InLanguage(x.Key,language)).OrderByDescending(x=>x.Value).Take(8).Select(x=>x.Key);
+        var pats=p.PatternMistakes.Where(x=>GameLearning.InLanguage(x.Key,language)).OrderByDescending(x=>x.Value).Take(6).Select(x=>x.Key);
         var source=string.Join(" ",chars.Concat(words).Concat(pats));
         // The fixed seed gives the same 60-word fallback every time a student has no recorded
         // mistakes.
