@@ -72,7 +72,7 @@ foreach(var token in spec.KeySequence.Distinct()){
 var button=Ui.Button(token,()=>{if(engine!=null){Type(engine.TargetKeyAt(engine.TypedLength)==token?'x':'!');input?.Focus();}},false);AutomationProperties.SetName(button,"Simulate "+token);simulator.Children.Add(button);}
 panel.Children.Add(simulator);
 }
-coachLabel=Ui.Text("",14,false,"AccentBrush");panel.Children.Add(coachLabel);keyboard=new(spec.Language,spec.Blind,spec.KeySequence.Count>0||fingerStage?.Numeric==true);
+coachLabel=Ui.Text("",14,false,"AccentBrush");panel.Children.Add(coachLabel);keyboard=new(spec.Language,spec.Blind,spec.KeySequence.Count>0||fingerStage?.Numeric==true||spec.Language=="Numeric");
 hands=new HandCoach(Pref.ReducedMotion);
 var handView=new Viewbox{Child=hands.Canvas,MaxHeight=fingerStage is null?170:155,Stretch=Stretch.Uniform,HorizontalAlignment=HorizontalAlignment.Left};
 if(fingerStage!=null)keyboard.MaxHeight=190;

@@ -195,8 +195,9 @@ public partial class MainWindow : Window
 
         root.Children.Add(Ui.Text(FingerCopy("The app shows which finger to use; a standard keyboard cannot check which physical finger pressed the key. Slow, correct practice builds the habit.",
             "ایپ درست انگلی کی رہنمائی کرتی ہے؛ عام کی بورڈ یہ نہیں جانچ سکتا کہ آپ نے کون سی انگلی استعمال کی۔ آہستہ اور درست مشق سے عادت بنائیں۔"), 12, false, "MutedBrush"));
-        // Leaving the page stops the timer and releases the demo references.
-        root.Unloaded += (_, _) => StopFingerCourseDemo();
+        // Leaving the page stops the timer and releases the demo references. A newer render
+        // replaces fingerCourseRoot, and an old root unloading later must not stop the newer demo.
+        root.Unloaded += (_, _) => { if (fingerCourseRoot == root) StopFingerCourseDemo(); };
         // The page is shown first, and Build then fills in the selected stage and creates its
         // demo.
         SetPage(root); Build(current);

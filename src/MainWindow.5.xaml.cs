@@ -177,7 +177,7 @@ public partial class MainWindow : Window
    p.Children.Add(Ui.Card(Ui.Stack(Ui.Text(spec.Language=="Urdu"?"انگلیوں کی تربیت کا نتیجہ":"FINGER TRAINING RESULT",14,true,"AccentBrush"),Ui.Text(fingerStage.Title,19,true,"TextBrush"),Ui.Text(success?spec.FingerCourseTest?spec.Language=="Urdu"?"پورے وقت کا ٹیسٹ اور مرحلے کے اہداف مکمل۔":"Full-duration stage test and goals passed.":spec.Language=="Urdu"?"مشق مکمل۔ اب انہی کلیدوں کا رفتار ٹیسٹ کریں۔":"Practice complete. Take a speed test using these same keys.":spec.Language=="Urdu"?"نتیجہ محفوظ ہے۔ مرحلہ پاس کرنے کے لیے مشق دوبارہ مکمل کریں۔":"Result saved. Complete another attempt to reach this stage's goals.",14,false,"TextBrush")),22));
   }
   if(result.MissedWords.Count>0)actions.Children.Add(Ui.Button("Retry missed words",()=>Start(new SessionSpec{Mode="Missed words",Language=spec.Language,LimitSeconds=120,Text=Curriculum.Repeat(string.Join(" ",result.MissedWords.Take(10)),5),RequiredAccuracy=98})));
-  if(spec.LessonId>0){var next=lessons.FirstOrDefault(l=>l.Id==spec.LessonId+1);if(next!=null)actions.Children.Add(Ui.Button("Next lesson →",()=>StartLesson(next)));}
+  if(spec.LessonId>0){var next=lessons.FirstOrDefault(l=>l.Id>spec.LessonId&&l.Language==spec.Language);if(next!=null)actions.Children.Add(Ui.Button("Next lesson →",()=>StartLesson(next)));}
   // The campaign ends at level 100.
   if(spec.CampaignLevel>0&&spec.CampaignLevel<100)actions.Children.Add(Ui.Button("Next stage →",()=>Start(Curriculum.Campaign(spec.CampaignLevel+1,spec.Language))));
   if(spec.GameCourseTrack.Length>0){
