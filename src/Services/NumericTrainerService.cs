@@ -6,7 +6,8 @@ namespace VelreRa.Services;
 /// </summary>
 public static class NumericTrainerService
 {
-    static string Text(params string[] titles)=>string.Join(" ",titles.Select(t=>LessonService.GetLessons().First(l=>l.Title==t).Text));
+    static readonly List<Models.Lesson> Lessons=LessonService.GetLessons();
+    static string Text(params string[] titles)=>string.Join(" ",titles.Select(t=>Lessons.First(l=>l.Title==t).Text));
     public static string HomeRow{get;}=Text("NumPad Home 4 5 6");
     public static string UpperRow{get;}=Text("NumPad Upper 7 8 9");
     public static string LowerRow{get;}=Text("NumPad Lower 1 2 3");
