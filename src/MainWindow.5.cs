@@ -33,7 +33,7 @@ public partial class MainWindow : Window
         // Once all 12 stages are done, `next` is 13, so the recommendation stays on stage 12.
         // "Lesson first" clears the game fields and renames the mode, so the same stage content
         // runs as a guided lesson.
-        c.Children.Add(stages); int recommended=Math.Min(next,12); c.Children.Add(Ui.Row(Ui.Button("Start next learning stage →",()=>{Start(GameLearning.Build(game,Pref.Language,track,recommended));},true),Ui.Button("Lesson first",()=>{var s=GameLearning.Build(game,Pref.Language,track,recommended); s.Game="";s.GameCourseTrack="";s.GameCourseStage=0;s.Mode="Guided lesson • "+track;Start(s);}),Ui.Button("Game arcade",()=>Navigate("Game Arcade"))));
+        c.Children.Add(stages); int recommended=Math.Min(next,12); c.Children.Add(Ui.Row(Ui.Button("Start next learning stage →",()=>{var s=GameLearning.Build(game,Pref.Language,track,recommended);s.Blind=Pref.BlindKeyboard;Start(s);},true),Ui.Button("Lesson first",()=>{var s=GameLearning.Build(game,Pref.Language,track,recommended); s.Game="";s.GameCourseTrack="";s.GameCourseStage=0;s.Mode="Guided lesson • "+track;s.Blind=Pref.BlindKeyboard;Start(s);}),Ui.Button("Game arcade",()=>Navigate("Game Arcade"))));
         c.Children.Add(Ui.Text("Windows/Fn and reserved system shortcuts are explained in Keyboard Lab. They remain controlled by Windows or hardware.", 13, color: "MutedBrush")); SetPage(c); }
 
     /// <summary>
@@ -88,7 +88,7 @@ public partial class MainWindow : Window
         // Entries prefixed "key:" are kept in every language and shown without the 4-character
         // prefix. Other keys are filtered to the current language. The top 5 by count are shown.
         var missedKeys = Profile.KeyMistakes.Where(x => x.Key.StartsWith("key:") || GameLearning.InLanguage(x.Key, Pref.Language)).OrderByDescending(x => x.Value).Take(5).Select(x => x.Key.StartsWith("key:") ? x.Key[4..] : KeyboardCatalog.Visible(x.Key));
-        c.Children.Add(Ui.Card(Ui.Stack(Ui.Text(Profile.KeyMistakes.Count == 0 ? "Start with accuracy, then build speed." : "Give these keys another chance: " + string.Join("  ", missedKeys), 20, bold: true), Ui.Text("A comfortable posture, light keystrokes and short daily sessions build a steady habit."),
+        c.Children.Add(Ui.Card(Ui.Stack(Ui.Text(!missedKeys.Any() ? "Start with accuracy, then build speed." : "Give these keys another chance: " + string.Join("  ", missedKeys), 20, bold: true), Ui.Text("A comfortable posture, light keystrokes and short daily sessions build a steady habit."),
             Ui.Button("Personalized review", () => Start(Practice("Smart Review", Curriculum.Smart(Profile, Pref.Language)))))));
         // Only assignments for classes this learner belongs to are listed. Numeric assignments
         // appear in both languages.

@@ -182,7 +182,7 @@ public partial class MainWindow : Window
   if(spec.CampaignLevel>0&&spec.CampaignLevel<100)actions.Children.Add(Ui.Button("Next stage →",()=>Start(Curriculum.Campaign(spec.CampaignLevel+1,spec.Language))));
   if(spec.GameCourseTrack.Length>0){
    // Game-course tracks end at stage 12.
-   if(spec.GameCourseStage<12)actions.Children.Add(Ui.Button("Next learning stage →",()=>Start(GameLearning.Build(spec.Game,spec.Language,spec.GameCourseTrack,spec.GameCourseStage+1))));
+   if(spec.GameCourseStage<12)actions.Children.Add(Ui.Button("Next learning stage →",()=>{var s=GameLearning.Build(spec.Game,spec.Language,spec.GameCourseTrack,spec.GameCourseStage+1);s.Blind=Pref.BlindKeyboard;Start(s);}));
    actions.Children.Add(Ui.Button("Choose typing skill",()=>ShowGameStudy(spec.Game,spec.GameCourseTrack)));
   }
   p.Children.Add(actions);p.Children.Add(Ui.Text($"Goal: {spec.RequiredAccuracy}% accuracy"+(spec.RequiredWpm>0?$" / {spec.RequiredWpm:F0} WPM":"")+(spec.RequiredKpm>0?$" / {spec.RequiredKpm:F0} KPM":"")+$". {(success?"Goal achieved.":"Replay to reach the goal.")}",15));

@@ -20,6 +20,7 @@ public partial class MainWindow : Window
         // Preserve the learner's real saved preferences while this disposable run drives the UI.
         var originalSmokeTheme = Pref.Theme;
         var originalSmokeMotion = Pref.ReducedMotion;
+        var originalSmokeLanguage = Pref.Language;
         ChangeTeachingLanguage("English");
         // Reduced motion keeps the first demonstration static, which the no-timer check depends
         // on.
@@ -304,13 +305,14 @@ public partial class MainWindow : Window
             !FingerCourse.Progress(savedProfile, urduCourse).TestPassed,
             "Course practice and speed-test progress survive saving without crossing languages");
 
-        // This run still uses English, reduced motion and the 900 by 680 window; the saved theme
-        // and motion come back only after it.
+        // This run still uses English, reduced motion and the 900 by 680 window; the saved theme,
+        // motion and teaching language come back only after it.
         await RunFullKeyboardSmoke(directory, check);
         Width = 1280;
         Height = 840;
         Pref.ReducedMotion = originalSmokeMotion;
         ChangeTheme(originalSmokeTheme);
+        ChangeTeachingLanguage(originalSmokeLanguage);
         Navigate("Dashboard");
     }
 }

@@ -50,8 +50,9 @@ public sealed class GameScene
         progressBar = new Rectangle { Height = 8, RadiusX = 4, RadiusY = 4, Fill = B(33, 212, 167) };
         Canvas.SetLeft(progressBar, 18); Canvas.SetTop(progressBar, 48); Add(progressBar);
         var marker = new Rectangle { Height = 8, RadiusX = 4, RadiusY = 4, Fill = B(38, 50, 82), Opacity = .7 };
-        // A ZIndex of -1 keeps the track drawn behind the progress bar that fills it.
-        Canvas.SetLeft(marker, 18); Canvas.SetTop(marker, 48); Canvas.SetZIndex(marker, -1); Add(marker); scenery.Add(marker);
+        // The track stays on the default layer, over the scene built before it; a ZIndex of 1
+        // keeps the progress bar that fills it drawn in front.
+        Canvas.SetLeft(marker, 18); Canvas.SetTop(marker, 48); Canvas.SetZIndex(progressBar, 1); Add(marker); scenery.Add(marker);
     }
 
     private void LayoutStatic()
