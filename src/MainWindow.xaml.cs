@@ -1,233 +1,251 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
+using System.Diagnostics;
+using System.IO;
 using System.Windows;
-using System.Windows.Automation;
 using System.Windows.Controls;
-using System.Windows.Input;
-using System.Windows.Media;
-using System.Windows.Threading;
 using VelreRa.Models;
 using VelreRa.Services;
 using VelreRa.Views;
 
 namespace VelreRa;
 
-public partial class MainWindow : Window
+public partial class MainWindow
 {
-    // Game Arcade engine
-    ArcadeEngine? arcade;
-    ArcadeView? arcadeView;
-    TextBox? arcadeInput;
-    TextBlock? arcadeStats, arcadePrompt, arcadeNotice;
-    KeyboardView? arcadeKeyboard;
-    HandCoach? arcadeHands;
-    char? arcadeNextHint;
-    double arcadeSave;
-    bool arcadePaused, arcadeAssisted;
-
-    FingerCourseStage fingerCourseStage;
-    ComboBox? fingerStagePicker;
-    HandCoach? fingerDemo;
-    KeyboardView? fingerDemoKeyboard;
-    DispatcherTimer? fingerDemoTimer;
-    TextBlock? fingerDemoReadout;
-    Button? fingerDemoPlayButton;
-    FrameworkElement? fingerCourseRoot;
-    bool fingerDemoPlaying;
-    int fingerDemoIndex;
-
-    TextBox? input;
-    TextBlock? passage, live, timerLabel, coachLabel;
-    ProgressBar? progressBar;
-    KeyboardView? keyboard;
-    HandCoach? hands;
-    WorldView? world;
-    bool updatingThemePicker;
-    SessionEngine? engine;
-    TestResult? ghost, lastResult;
-    SessionSpec? lastSpec;
-    double offset, lastSave;
-    int combo;
-    bool teacherUnlocked;
-
-    void ShowArcadeSetup(string mode, string? fixedLanguage = null)
+    /// <summary>
+    /// Walks the visual tree depth-first and yields each match before its own descendants. A
+    /// match's children are still searched, so nested matches are returned too.
+    /// </summary>
+    static IEnumerable<T> Descendants<T>(DependencyObject parent) where T:DependencyObject
     {
-        StopActive(); page = "Game Arcade";
-        // The language picker offers only this one value, so a game cannot switch language from
-        // its setup page.
-        fixedLanguage ??= Pref.Language;
-        bool zombie = mode == "Zombie Survival";
-        string language = fixedLanguage ?? Pref.Language, difficulty = "Gentle", scope = zombie ? "Words" : "Letters";
-        int seconds = 90;
-        var panel = Ui.Stack(Header(mode, "Choose your pace and the keys you want to learn. No paid unlocks.", false));
-        string intro = zombie
-            ? (language == "Urdu" ? "زومبی کے اوپر لکھا لفظ ٹائپ کریں۔ بڑا زومبی، لمبا لفظ۔ زومبی قریب پہنچا تو کھیل ختم!" : "Type the word above a zombie to knock it down. Every fourth zombie is a brute with a longer word. One zombie reaching your defence line ends the game.")
-            : mode == "Meteor Defence" ? "Type a falling word before it reaches the danger line. Five missed words end the mission."
-            : mode == "Balloon Pop" ? "Type the words on rising balloons to pop them. Build a clean combo and collect stars."
-            : "Look at the word, remember it, then type it after it hides. Use Hint whenever you need help.";
-        panel.Children.Add(Ui.Card(Ui.Stack(Ui.Text(intro, 21, true), Ui.Text("Wrong keys do not advance the target. Escape chooses another. Type spaces, Enter and Tab when they appear in sentence/document practice. Use the top English / اردو button to change every game.", 14, false, "MutedBrush")), 22));
-        // Only Zombie Survival starts on Letters; every other game starts on Words.
-        if (!zombie) scope = "Words";
-        // The duration comes from the first word of the label, so "90 seconds" gives 90.
-        panel.Children.Add(Ui.Row(Ui.Combo([fixedLanguage], language, s => language = s), Ui.Combo(["Gentle", "Standard", "Expert"], difficulty, s => difficulty = s), Ui.Combo(GameLearning.ArcadeScopes(language), scope, s => scope = s), Ui.Combo(["60 seconds", "90 seconds", "180 seconds"], "90 seconds", s => seconds = int.Parse(s.Split(' ')[0]))));
-        panel.Children.Add(Ui.Text("Custom keys (when Custom keys is selected)", 16));
-        var custom = new TextBox { MaxLength = 64, Text = language == "Urdu" ? "اسدفگھجکل" : "asdfjkl", MaxWidth = 400, HorizontalAlignment = HorizontalAlignment.Left };
-        panel.Children.Add(custom);
-        panel.Children.Add(Ui.Button("START PLAYING →", () =>
+        for (var i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent); i++)
         {
-            var spec = new ArcadeSpec { Mode = mode, Language = language, Difficulty = difficulty, Scope = scope, CustomKeys = custom.Text, Seconds = seconds, Seed = Random.Shared.Next(1, int.MaxValue) };
-            if (scope == "Custom keys" && string.IsNullOrWhiteSpace(custom.Text)) { MessageBox.Show("Enter some practice keys."); return; }
-            // Each non-space character must appear in some Urdu phonetic key mapping.
-            if (scope == "Custom keys" && language == "Urdu" && custom.Text.Any(c => !char.IsWhiteSpace(c) && !KeyboardCatalog.Urdu.Values.Any(l => l.Contains(c.ToString())))) { MessageBox.Show("For Urdu, enter Urdu letters or digits available in the phonetic guide."); return; }
-            StartArcade(spec);
-        }, true));
-        var saved = Profile.ArcadeRecovery;
-        // A saved run is offered only when its language matches the current language preference.
-        if (saved is not null && saved.Spec.Language == Pref.Language)
-            panel.Children.Add(Ui.Button($"Resume saved {saved.Spec.Mode}", () => StartArcade(saved.Spec, saved), false));
-        panel.Children.Add(Ui.Text("YOUR WORD-GAME RECORDS", 18, true, "AccentBrush"));
-        foreach (var r in Profile.ArcadeHistory.Where(r => r.Spec.Mode == mode && r.Spec.Language == Pref.Language).OrderByDescending(r => r.When).Take(5))
-            panel.Children.Add(Ui.Card(Ui.Text($"{r.Spec.Language} • {r.Spec.Difficulty} • {r.Score} points • {r.Cleared} words • {r.Accuracy:F1}% • {new string('★', r.Stars)}"), 14));
-        if (zombie)
-            panel.Children.Add(Ui.Text("Waves increase every 8 defeated zombies. Brutes award a 100-point bonus. Keep an eye on the countdown above every enemy. Urdu uses the built-in phonetic keyboard: A = ا, K = ک. Pause stops both danger and animation."));
-        panel.Children.Add(Ui.Text("Gentle uses fewer targets and more time. Standard/Expert add pressure. Reduced motion keeps targets still with countdown bars. Scores belong to these games and are separate from typing-test WPM.", 13, false, "MutedBrush"));
-        SetPage(panel);
+            var child = System.Windows.Media.VisualTreeHelper.GetChild(parent, i);
+            if (child is T typed) yield return typed;
+            foreach (var item in Descendants<T>(child)) yield return item;
+        }
     }
-
-    void StartArcade(ArcadeSpec spec, ArcadeSnapshot? saved = null)
+    void InitializeThemePicker()
     {
-        StopActive(); arcade = saved is null ? new ArcadeEngine(spec) : ArcadeEngine.Resume(saved);
-        // Game time is offset plus watch time. On resume, offset starts at the saved elapsed time,
-        // so 40 s saved plus 3 s of watch gives 43 s.
-        offset = arcade.Elapsed; arcadeSave = offset; arcadePaused = arcadeAssisted = false; arcadeNextHint = null; watch.Restart();
-        // A snapshot is stored at once so the run can be resumed even if it stops before the first
-        // five-second autosave.
-        Profile.ArcadeRecovery = arcade.Snapshot(); Save();
-        if (Pref.FocusMode) { NavColumn.Width = new GridLength(0); Navigation.Visibility = Visibility.Collapsed; }
-        var panel = Ui.Stack(Ui.Text(spec.Mode + "   /   " + spec.Language, 27, true));
-        var basic = Ui.Row(Ui.Button("← Save & leave", () => Navigate("Game Arcade"), false), Ui.Button("Pause / resume", ToggleArcadePause, false), Ui.Button("Finish", () => FinishArcade(false), false));
-        // While paused, Hint does nothing, but the view still refreshes and focus returns to the
-        // input.
-        if (spec.Mode == "Memory Trail") basic.Children.Add(Ui.Button("Hint", () => { if (!arcadePaused) arcade?.Hint(); arcadeView?.Refresh(); arcadeInput?.Focus(); }, false));
-        panel.Children.Add(basic);
-        arcadeStats = Ui.Text("", 17, true, "AccentBrush"); panel.Children.Add(arcadeStats);
-        // The view reads the same clock as the engine and gets 0 once the game is cleared.
-        arcadeView = new(arcade, Pref.ReducedMotion, () => arcade is null ? 0 : offset + watch.Elapsed.TotalSeconds); panel.Children.Add(Ui.Card(arcadeView, 0));
-        arcadePrompt = Ui.Text("", 23, true); panel.Children.Add(arcadePrompt);
-        arcadeInput = new() { IsReadOnly = true, ContextMenu = null, AllowDrop = false, Height = 54, FontSize = 22, FlowDirection = spec.Language == "Urdu" ? FlowDirection.RightToLeft : FlowDirection.LeftToRight };
-        AutomationProperties.SetName(arcadeInput, "Word game typing input");
-        arcadeInput.PreviewTextInput += (_, e) =>
+        ThemePicker.ItemsSource = Ui.ThemeNames;
+        ThemePicker.SelectedItem = Pref.Theme;
+        // The handler is attached only after the initial selection is set, so opening the window
+        // does not call ChangeTheme or save.
+        ThemePicker.SelectionChanged += (_, _) =>
         {
-            // Every text event is swallowed so the read-only box only ever shows the engine's
-            // prefix. Urdu returns here because its letters arrive through the phonetic
-            // translation in ArcadeKey, and accepting them here too would insert each one twice.
-            e.Handled = true;
-            if (spec.Language == "Urdu") return;
-            // More than one character in a single event did not come from one keystroke, so the
-            // run is marked as assisted.
-            if (e.Text.Length > 1) arcadeAssisted = true;
-            foreach (char c in e.Text) ArcadeType(c);
+            if (!updatingThemePicker && ThemePicker.SelectedItem is string theme) ChangeTheme(theme);
         };
-        arcadeInput.PreviewKeyDown += ArcadeKey;
-        // Paste, cut and undo are cancelled and mark the run as assisted.
-        CommandManager.AddPreviewExecutedHandler(arcadeInput, (_, e) => { if (e.Command == ApplicationCommands.Paste || e.Command == ApplicationCommands.Cut || e.Command == ApplicationCommands.Undo) { arcadeAssisted = true; e.Handled = true; } });
-        DataObject.AddPastingHandler(arcadeInput, (_, e) => { arcadeAssisted = true; e.CancelCommand(); });
-        panel.Children.Add(arcadeInput);
-        arcadeNotice = Ui.Text("", 14, false, "Accent2Brush"); panel.Children.Add(arcadeNotice);
-        arcadeKeyboard = new(spec.Language, false, false); arcadeHands = new(Pref.ReducedMotion);
-        panel.Children.Add(new Expander { Header = "Keyboard, Shift / AltGr & finger guide", IsExpanded = false, Foreground = Ui.B("TextBrush"), Content = Ui.Stack(arcadeKeyboard, new Viewbox { Child = arcadeHands.Canvas, MaxHeight = 110, Stretch = Stretch.Uniform }) });
-        panel.Children.Add(Ui.Text("Type a visible word to lock on. Correct letters clear the target; mistakes break your combo. Stars and coins are earned through practice, with no purchases.", 13, false, "MutedBrush"));
-        // Attempts and mistakes are counted against the expected key, not the key that was
-        // pressed.
-        arcade.Attempted += (expected, correct) => { string key = expected.ToString(); Profile.KeyAttempts[key] = Profile.KeyAttempts.GetValueOrDefault(key) + 1; if (!correct) Profile.KeyMistakes[key] = Profile.KeyMistakes.GetValueOrDefault(key) + 1; sounds.Play(Pref.Sound, Pref.Volume, correct); };
-        if (arcade.IsZombie) arcade.WordCleared += target => sounds.PlayEffect(Pref.Sound, Pref.Volume, target.Brute ? "brute-down" : "zombie-down");
-        SetPage(panel);
-        // Focus is deferred to Input priority so it lands after the new page is in place.
-        RenderArcade(); clock.Start(); Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() => arcadeInput?.Focus()));
     }
-
-    void ToggleArcadePause()
+    void UpdateThemePicker()
     {
-        if (arcade is null) return;
-        arcadePaused = !arcadePaused;
-        // The watch is stopped before the final Tick so the frozen time is the one that gets
-        // saved. If that tick ends the game, it finishes instead of pausing.
-        if (arcadePaused) { watch.Stop(); arcade.Tick(offset + watch.Elapsed.TotalSeconds); if (arcade.Finished) { FinishArcade(true); return; } clock.Stop(); Profile.ArcadeRecovery = arcade.Snapshot(); Save(); sounds.Stop(); speech.Stop(); arcadeHands?.Stop(); }
-        else { watch.Start(); clock.Start(); }
-        arcadeView?.SetPaused(arcadePaused); RenderArcade(); arcadeInput?.Focus();
+        // Returns before the picker is initialised and when it already shows the profile's theme,
+        // so no selection event fires.
+        if (ThemePicker.ItemsSource == null || ThemePicker.SelectedItem as string == Pref.Theme) return;
+        // Guards the handler so that syncing the picker to another profile's theme does not save
+        // that theme again through ChangeTheme.
+        updatingThemePicker = true;
+        try { ThemePicker.SelectedItem = Pref.Theme; }
+        finally { updatingThemePicker = false; }
     }
-
-    void ArcadeKey(object sender, KeyEventArgs e)
+    void ChangeTheme(string theme)
     {
-        if (arcade is null) return;
-        // While Alt is held, WPF reports Key.System and puts the real key in SystemKey.
-        var key = e.Key == Key.System ? e.SystemKey : e.Key;
-        bool ctrl = Keyboard.Modifiers.HasFlag(ModifierKeys.Control), shift = Keyboard.Modifiers.HasFlag(ModifierKeys.Shift);
-        // Windows reports AltGr as Ctrl+Alt. This flag keeps AltGr letters from being treated as
-        // Ctrl shortcuts below.
-        bool altgr = Keyboard.IsKeyDown(Key.RightAlt) || Keyboard.Modifiers.HasFlag(ModifierKeys.Control | ModifierKeys.Alt);
-        // A modifier pressed on its own is neither a hit nor a miss.
-        if (key is Key.LeftShift or Key.RightShift or Key.LeftCtrl or Key.RightCtrl or Key.LeftAlt or Key.RightAlt) return;
-        // Ctrl shortcuts are blocked and mark the run as assisted; AltGr combinations pass
-        // through.
-        if (ctrl && !altgr) { arcadeAssisted = true; e.Handled = true; return; }
-        if (key == Key.Escape) { if (!arcadePaused) arcade.ReleaseTarget(); e.Handled = true; RenderArcade(); return; }
-        if (key == Key.Back) { if (!arcadePaused) arcade.Backspace(); e.Handled = true; RenderArcade(); return; }
-        if (key is Key.Space or Key.Tab or Key.Enter)
+        // Names outside Ui.ThemeNames are ignored, so the profile never stores an unknown theme.
+        if (!Ui.ThemeNames.Contains(theme)) return;
+        Pref.Theme = theme; Pref.AppearanceVersion = 1; Ui.Theme(Pref);
+        UpdateThemePicker();
+        // On failure, Save has already put the error in Status, so the confirmation is shown only
+        // after a successful write.
+        if (Save()) Status.Text = $"Theme: {theme} • Saved for {Profile.Name}. All screens use this palette.";
+    }
+    UIElement ThemeChoices()
+    {
+        var panel = new WrapPanel();
+        foreach (var theme in Ui.ThemeNames)
         {
-            e.Handled = true;
-            if (!arcadePaused) ArcadeType(key == Key.Space ? ' ' : key == Key.Enter ? '\n' : '\t');
-            return;
+            var selected = theme; var colors = Ui.ThemeColors(theme);
+            var swatch = new StackPanel { Orientation = Orientation.Horizontal, Margin = new System.Windows.Thickness(0,0,0,7) };
+            // Uses colours 0–2 and 5–6 of the palette, for up to five chips per button. Take and
+            // Skip tolerate a shorter palette.
+            foreach (var color in colors.Take(3).Concat(colors.Skip(5).Take(2)))
+                swatch.Children.Add(new Border{Width=24,Height=12,Background=Ui.HexBrush(color),CornerRadius=new System.Windows.CornerRadius(3),Margin=new System.Windows.Thickness(0,0,3,0)});
+            var button = Ui.Button("", () => ChangeTheme(selected));
+            button.Content = Ui.Stack(swatch, Ui.Text(theme, 14, true, "TextBrush"));
+            button.MinWidth = 154; button.HorizontalContentAlignment=System.Windows.HorizontalAlignment.Left;
+            button.ToolTip = "Use " + theme + " across the whole app";
+            System.Windows.Automation.AutomationProperties.SetName(button,"Use " + theme + " theme");
+            panel.Children.Add(button);
         }
-        // Only keys that have an Urdu mapping are handled here. Any other key falls through to
-        // PreviewTextInput, which discards it for Urdu.
-        if (arcade.Spec.Language == "Urdu" && KeyboardCatalog.Translate(PhysicalKeyId(key), shift, altgr, false) is { } urdu)
+        return panel;
+    }
+    async Task RunThemeSmoke(string directory, Action<bool,string> check)
+    {
+        // The brush instance is kept so later checks can confirm that themes recolour the shared
+        // brush in place instead of replacing it.
+        Navigate("Dashboard"); var beforePanel = Ui.B("PanelBrush");
+        check(ThemePicker.Items.Cast<string>().SequenceEqual(Ui.ThemeNames),"Title-bar selector exposes every supported theme");
+        var upgraded = new Preferences{Theme="Forest"}; Ui.UpgradeAppearance(upgraded);
+        check(upgraded.Theme=="Forest","Appearance migration preserves an existing non-pink preference");
+        foreach (var theme in Ui.ThemeNames)
         {
-            e.Handled = true;
-            foreach (char c in urdu) ArcadeType(c);
-        }
-    }
-
-    void ArcadeType(char c)
-    {
-        // Keys pressed while paused are dropped and never reach the engine.
-        if (arcade is null || arcadePaused) return;
-        arcade.Insert(c, offset + watch.Elapsed.TotalSeconds);
-        RenderArcade();
-        if (arcade.Finished) FinishArcade(true);
-    }
-
-    void TickArcade()
-    {
-        if (arcade is null || arcadePaused) return; arcade.Tick(offset + watch.Elapsed.TotalSeconds); RenderArcade();
-        if (arcade.Finished) FinishArcade(true);
-        else if (arcade.Elapsed - arcadeSave >= 5) { arcadeSave = arcade.Elapsed; Profile.ArcadeRecovery = arcade.Snapshot(); Save(); }
-    }
-
-    void RenderArcade()
-    {
-        if (arcade is null) return;
-        var a = arcade;
-        // The remaining time rounds up and never drops below zero. With 90 s and 10.2 s elapsed,
-        // it shows 80.
-        if (arcadeStats is not null) arcadeStats.Text = $"SCORE {a.Score}   •   {(a.IsZombie ? "ZOMBIES" : "WORDS")} {a.Cleared}   •   {(a.IsZombie ? $"WAVE {a.Wave} • PLAYER {(a.Lives > 0 ? "ALIVE" : "DOWN")}" : $"LIVES {a.Lives}/{a.MaxLives}")}   •   COMBO {a.Combo}   •   ACC {a.Accuracy:F1}%   •   {Time((int)Math.Ceiling(Math.Max(0, a.Spec.Seconds - a.Elapsed)))}";
-        if (arcadePrompt is not null) arcadePrompt.Text = arcadePaused ? "PAUSED • Resume when you are ready" : a.Revealing ? "LOOK • remember this word" : a.Spec.Mode == "Memory Trail" ? "RECALL • type the hidden word" : a.Prefix.Length > 0 ? "LOCKED ON • " + a.Current?.Word : "Choose a word by typing its first letter";
-        // The box is disabled while paused, and its text always mirrors the engine's prefix.
-        if (arcadeInput is not null) { arcadeInput.Text = a.Prefix; arcadeInput.IsEnabled = !arcadePaused; }
-        // The keyboard and hand guide are retargeted only when the next key changes, so they are
-        // not reset on every tick.
-        if (a.NextKey is { } hint && hint != arcadeNextHint) { arcadeNextHint = hint; arcadeKeyboard?.Target(hint); arcadeHands?.SetTarget(hint, a.Spec.Language); }
-        if (arcadeNotice is not null)
-        {
-            if (arcadePaused) arcadeNotice.Text = "Your timer is paused.";
-            else if (a.Spec.Mode == "Memory Trail") arcadeNotice.Text = a.Revealing ? "Wait until the word hides, then type it." : "Use your memory. Hint reveals the word again.";
-            else if (a.NextKey is { } c)
+            // Setting SelectedItem goes through the SelectionChanged handler. Yielding at Render
+            // priority lets layout and drawing finish before the checks and screenshots.
+            ThemePicker.SelectedItem=theme; await System.Windows.Threading.Dispatcher.Yield(System.Windows.Threading.DispatcherPriority.Render); UpdateLayout();
+            check(Pref.Theme==theme && ReferenceEquals(beforePanel,Ui.B("PanelBrush")),"Theme changes existing shared UI brushes live: " + theme);
+            // Reads the file again so the check covers what was written to disk, not the in-memory
+            // copy.
+            check(StorageService.Load().Students.First(p=>p.Id==Profile.Id).Settings.Theme==theme,"Theme choice persists in the active profile: " + theme);
+            check(Equals(Background,Ui.B("BgBrush")) && Equals(Navigation.Background,Ui.B("PanelBrush")),"Window and sidebar follow the selected palette: " + theme);
+            if (theme is "Ocean" or "Light" or "Forest")
             {
-                var k = KeyboardCatalog.Hint(c, a.Spec.Language);
-                arcadeNotice.Text = $"GUIDE: {KeyboardCatalog.Visible(c.ToString())} • {k.Finger} • {(k.Shift ? "Shift + " : "")}{(k.AltGr ? "AltGr + " : "")}{k.Id}";
+                var shot=new System.Windows.Media.Imaging.RenderTargetBitmap((int)ActualWidth,(int)ActualHeight,96,96,System.Windows.Media.PixelFormats.Pbgra32); shot.Render(this);
+                var encoder=new System.Windows.Media.Imaging.PngBitmapEncoder(); encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(shot));
+                using var stream=File.Create(Path.Combine(directory,"40-theme-"+theme+".png")); encoder.Save(stream);
             }
         }
-        arcadeView?.Refresh();
+        // Needs at least two profiles, otherwise First throws. The active id is set directly, and
+        // Navigate's Save then syncs the picker through RefreshProfile.
+        var selectedProfile=Profile.Id; var other=data.Students.First(p=>p.Id!=selectedProfile); other.Settings.Theme="Light"; data.ActiveStudentId=other.Id;
+        Ui.Theme(Pref); Navigate("Dashboard");
+        check(Pref.Theme=="Light" && ThemePicker.SelectedItem?.ToString()=="Light","Switching profiles restores its own theme in the selector");
+        data.ActiveStudentId=selectedProfile; Ui.Theme(Pref); Navigate("Dashboard");
+        ChangeTheme("Midnight");
+        Start(new SessionSpec{Text="theme continuity",Mode="Theme continuity QA"}); Type('t');
+        var session=engine; var field=input; var attempts=engine.Attempts;
+        foreach (var theme in new[]{"Ocean","Light","Rose"})
+        {
+            ThemePicker.SelectedItem=theme;
+            check(ReferenceEquals(engine,session) && ReferenceEquals(input,field) && engine.Typed=="t" && engine.Attempts==attempts,"Changing theme preserves the running lesson and typed input: " + theme);
+        }
+        StartArcade(new ArcadeSpec{Mode="Balloon Pop",Language="English",Seconds=60});
+        var game=arcade; var view=arcadeView;
+        ThemePicker.SelectedItem="Forest";
+        check(ReferenceEquals(arcade,game) && ReferenceEquals(arcadeView,view),"Changing theme preserves the running word game");
+        Navigate("Dashboard");
+        // 900×680 is the smallest size checked. The +1 below allows for fractional layout
+        // rounding.
+        Width=900; Height=680; UpdateLayout(); await System.Windows.Threading.Dispatcher.Yield(System.Windows.Threading.DispatcherPriority.Render); UpdateLayout();
+        var pickerBounds=ThemePicker.TransformToAncestor(this).TransformBounds(new System.Windows.Rect(0,0,ThemePicker.ActualWidth,ThemePicker.ActualHeight));
+        var languageBounds=TeachingLanguage.TransformToAncestor(this).TransformBounds(new System.Windows.Rect(0,0,TeachingLanguage.ActualWidth,TeachingLanguage.ActualHeight));
+        check(pickerBounds.Left>=0 && pickerBounds.Right<=languageBounds.Left+1 && ThemePicker.ActualWidth>=100,"Global theme and language controls fit the minimum window width");
+        // Puts the window size and theme back so later checks start from a known state.
+        Width=1280; Height=840; ChangeTheme("Rose"); Navigate("Dashboard");
     }
+    /// <summary>
+    /// Throws if ActiveStudentId matches no profile. Every Pref access depends on this.
+    /// </summary>
+    StudentProfile Profile => data.Students.First(x => x.Id == data.ActiveStudentId);
+    Preferences Pref => Profile.Settings;
+    readonly SpeechService speech = new();
+    readonly Dictionary<string,string> fingerCourseSelections = new();
+    readonly Dictionary<string,int> fingerCourseTestDurations = new();
+    int fingerDemoMilliseconds = 2400;
+    int fingerTestSeconds = 60;
+    int renderedRevision = -1;
+    sealed partial record FingerStageChoice(FingerCourseStage Stage,string Label);
+    AcademyData data = StorageService.Load();
+    readonly List<Lesson> lessons = Curriculum.All();
+    readonly System.Windows.Threading.DispatcherTimer clock = new() { Interval = TimeSpan.FromMilliseconds(80) };
+    readonly Stopwatch watch = new();
+    readonly SoundService sounds = new();
+    string page = "Dashboard";
+    readonly Dictionary<string,Button> nav = new();
+    static readonly Uri BrandWebsite = new("https://zenonetwork.example/");
+    static readonly Uri BrandCatalog = new("https://zenonetwork.example/products/");
+    static readonly string[] GameDescriptions =
+    {
+        "Beat your recorded ghost on a glowing 3D course. Accurate keys move your car.",
+        "Build a clean combo and cross the checkpoints on your bike.",
+        "Power a ship with correct typing. Thirteen mistakes exhaust its shields.",
+        "Collect twelve treasures along the islands by completing the passage.",
+        "Each correct character reduces the guardian's health. Finish before time expires.",
+        "Clear the meteor route with accurate typing. Every three errors cost a life.",
+        "Grow a calm garden one word at a time. A gentle mode for beginners.",
+        "Keep a clean-key combo while travelling the rhythm course.",
+        "Open the gates with precise code and symbol typing.",
+        "Race through a numeric data-entry course and build ten-key confidence."
+    };
+    public MainWindow()
+    {
+        // Stored settings are migrated before the first Ui.Theme call, and a saved "Numeric"
+        // language becomes "English".
+        foreach (var profile in data.Students) { Ui.UpgradeAppearance(profile.Settings); if (profile.Settings.Language=="Numeric") profile.Settings.Language="English"; }
+        InitializeComponent();
+        Ui.Theme(Pref); Ui.MotionAllowed = () => !Pref.ReducedMotion;
+        FontFamily = new(Pref.DyslexiaFont ? "Verdana" : "Segoe UI");
+        UpdateTeachingLanguage();
+        InitializeThemePicker();
+        var area = SystemParameters.WorkArea;
+        // The minimum sizes are capped to the work area, and the size is kept 24 px inside it but
+        // never below the minimum. For example, with a 1024 px wide work area, a width of 1280
+        // becomes 1000.
+        MinWidth = Math.Min(MinWidth, area.Width);
+        MinHeight = Math.Min(MinHeight, area.Height);
+        Width = Math.Min(Width, Math.Max(MinWidth, area.Width - 24));
+        Height = Math.Min(Height, Math.Max(MinHeight, area.Height - 24));
+        foreach (var item in new[] { ("⌂","Dashboard"), ("☞","Finger Training"), ("⌨","Lesson Library"), ("◈","Keyboard Lab"), ("✦","Smart Tutor"), ("◷","Speed & Exam"), ("▶","Game Arcade"), ("◇","100-Level Journey"), ("◎","Challenges"), ("▥","Analytics"), ("☆","Achievements"), ("♙","Classroom"), ("Z","Renvirio Network Labs"), ("⚙","Settings") })
+        {
+            var key = item.Item2;
+            var b = Ui.Button($"{item.Item1}   {key}", () => Navigate(key));
+            b.HorizontalContentAlignment=System.Windows.HorizontalAlignment.Left;
+            b.Margin=new(0,2,0,2); b.Padding=new(12,9,8,9);
+            nav[key] = b; NavItems.Children.Add(b);
+        }
+        clock.Tick += (_,_) => Tick();
+        Deactivated += (_,_) => {
+            // Losing focus during a running exam is recorded on the session, and a running game is
+            // paused.
+            if (engine?.Started == true && !engine.Finished && engine.Spec.Exam) engine.Flag("Window focus lost");
+            if (arcade != null && !arcadePaused) ToggleArcadePause();
+        };
+        // SaveRecovery runs before the clock stops and before the final Save, so the snapshot is
+        // included in the file.
+        Closing += (_, _) => { StopFingerCourseDemo(false); hands?.Stop(); SaveRecovery(); clock.Stop(); sounds.Stop(); speech.Dispose(); Save(); };
+        StateChanged += (_,_) => { MaxButton.Content=WindowState==WindowState.Maximized?"❐":"□"; Frame.Margin=WindowState==WindowState.Maximized?new(7):new(0); Frame.CornerRadius=WindowState==WindowState.Maximized?new(0):new(14); };
+        ShowDashboard(); RefreshProfile();
+        Status.Text = StorageService.LoadNotice ?? "FREE LEARNING FOR EVERYONE   •   English / اردو / Numeric   •   Saved on this computer";
+    }
+    void RefreshProfile() { ProfileButton.Content=$"{Profile.Name}\nLevel {Profile.Level}  ·  {Profile.Xp} XP"; UpdateThemePicker(); }
+    bool Save()
+    { try { StorageService.Save(data); RefreshProfile(); return true; } catch (Exception exception) when (exception is IOException or UnauthorizedAccessException) { Status.Text="Could not save progress: " + exception.Message; return false; } }
+    StackPanel Header(string title,string subtitle,bool language=true)
+    { var s=Ui.Stack(Ui.Text(title,32,true),Ui.Text(subtitle,15,false,"MutedBrush")); if(language)s.Children.Add(Ui.Row(Ui.Text(Pref.Language=="Urdu"?"اردو • تمام اسباق اور گیمز":"ENGLISH • ALL LESSONS AND GAMES",13,true,"AccentBrush"),Ui.Text("FREE • OFFLINE • YOUR OWN PACE",11,true,"AccentBrush"))); s.Margin=new(0,0,0,18); return s; }
+    void SetPage(UIElement content)
+    {
+        MainContent.Content = content;
+        PageScroll.ScrollToTop();
+        if (content is FrameworkElement element) Ui.Enter(element, Pref.ReducedMotion);
+    }
+    void SaveRecovery()
+    {
+        if (arcade != null && !arcade.Finished) Profile.ArcadeRecovery = arcade.Snapshot();
+        if (engine?.Started==true)
+        {
+            // Brings the engine up to the current elapsed time (offset plus stopwatch). If that
+            // completes the session, it is finished instead of being stored as a recovery
+            // snapshot.
+            if(!engine.Finished) engine.Tick(offset+watch.Elapsed.TotalSeconds);
+            if(engine.Finished) Finish(); else Profile.Recovery=engine.Snapshot();
+        }
+    }
+    void StopActive()
+    {
+        StopFingerCourseDemo(false);
+        // SaveRecovery must run before engine and arcade are cleared. The sidebar hidden during
+        // practice is restored here.
+        hands?.Stop(); SaveRecovery(); clock.Stop(); watch.Stop(); engine=null; arcade=null; sounds.Stop(); speech.Stop(); PracticeHud.Visibility=Visibility.Collapsed; NavColumn.Width=new(218); Navigation.Visibility=Visibility.Visible;
+    }
+    /// <summary>
+    /// Save follows StopActive so recovery snapshots are written before the page changes.
+    /// "Profiles" has no nav button, so none is highlighted for it.
+    /// </summary>
+    void Navigate(string target) { StopActive(); Save(); page=target; UpdateTeachingLanguage(); foreach(var item in nav)item.Value.SetResourceReference(Control.BorderBrushProperty,item.Key==target?"AccentBrush":"LineBrush");
+        // Any target not listed, including "Settings", shows the settings page.
+        switch(target){case "Dashboard":ShowDashboard();break;case "Finger Training":ShowFingerCourse();break;case "Lesson Library":ShowLessons();break;case "Keyboard Lab":ShowKeyboardLab();break;case "Smart Tutor":ShowSmart();break;case "Speed & Exam":ShowTests();break;case "Game Arcade":ShowGames();break;case "100-Level Journey":ShowCampaign();break;case "Challenges":ShowChallenges();break;case "Analytics":ShowAnalytics();break;case "Achievements":ShowAchievements();break;case "Classroom":ShowClassroom();break;case "Profiles":ShowProfiles();break;case "Renvirio Network Labs":ShowBrand();break;default:ShowSettings();break;} }
+    void Profiles_Click(object s,RoutedEventArgs e)=>Navigate("Profiles");
+    void Website_Click(object s,RoutedEventArgs e)=>OpenBrandWebsite(BrandWebsite);
+    void Minimize_Click(object s,RoutedEventArgs e)=>SystemCommands.MinimizeWindow(this); void Maximize_Click(object s,RoutedEventArgs e){ if(WindowState==WindowState.Maximized)SystemCommands.RestoreWindow(this); else SystemCommands.MaximizeWindow(this); } void Close_Click(object s,RoutedEventArgs e)=>Close();
+    void StartLesson(Lesson l)=>Start(new SessionSpec{Text=l.Text,Mode=l.Title,Language=l.Language,LessonId=l.Id,RequiredWpm=l.RequiredWpm,RequiredAccuracy=l.RequiredAccuracy,BackspaceAllowed=Pref.Backspace,Blind=Pref.BlindKeyboard,KeySequence=l.KeySequence.ToList()});
+    /// <summary>
+    /// The generated text is 100 characters, or 3 per second if that is larger. A 60 s test gets
+    /// 180, and an untimed one gets 100. Timed sessions repeat the text until time runs out.
+    /// </summary>
+    SessionSpec Practice(string mode,string? text=null,int seconds=0)=>new(){Mode=mode,Language=Pref.Language,Text=text??Curriculum.Passage(Pref.Language,73,Math.Max(100,seconds*3)),LimitSeconds=seconds,RepeatUntilTime=seconds>0,BackspaceAllowed=Pref.Backspace,Blind=Pref.BlindKeyboard};
 }
