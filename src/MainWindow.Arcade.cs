@@ -67,7 +67,7 @@ public partial class MainWindow : Window
             : mode == "Balloon Pop" ? "Type the words on rising balloons to pop them. Build a clean combo and collect stars."
             : "Look at the word, remember it, then type it after it hides. Use Hint whenever you need help.";
         panel.Children.Add(Ui.Card(Ui.Stack(Ui.Text(intro, 21, true), Ui.Text("Wrong keys do not advance the target. Escape chooses another. Type spaces, Enter and Tab when they appear in sentence/document practice. Use the top English / اردو button to change every game.", 14, false, "MutedBrush")), 22));
-        // Only Zombie Survival starts on Letters; every other game starts on Words.
+        // Every game, Zombie Survival too, starts on Words.
         if (!zombie) scope = "Words";
         // The duration comes from the first word of the label, so "90 seconds" gives 90.
         panel.Children.Add(Ui.Row(Ui.Combo([fixedLanguage], language, s => language = s), Ui.Combo(["Gentle", "Standard", "Expert"], difficulty, s => difficulty = s), Ui.Combo(GameLearning.ArcadeScopes(language), scope, s => scope = s), Ui.Combo(["60 seconds", "90 seconds", "180 seconds"], "90 seconds", s => seconds = int.Parse(s.Split(' ')[0]))));

@@ -32,7 +32,7 @@ public partial class MainWindow
         Profile.ArcadeRecovery = null;
         Profile.ArcadeHistory.Add(result); Profile.GameCoins += result.Coins;
         // XP gain is capped at 50. For example, 12 cleared words give 10 + 24 = 34, and 20 or more
-        // give 50. Level uses integer division, so Xp 1499 gives level 2. The streak changes only
+        // give 50. Level uses integer division, so Xp 1499 gives level 3. The streak changes only
         // on the first cleared game of a day. It goes up by one if the last practice was yesterday
         // and resets to 1 after a longer gap.
         if (result.Cleared > 0) { Profile.Xp += Math.Min(50, 10 + result.Cleared * 2); Profile.Level = 1 + Profile.Xp / 500; var today = DateTime.Today; if (Profile.LastPracticeDate.Date != today) { Profile.Streak = Profile.LastPracticeDate.Date == today.AddDays(-1) ? Profile.Streak + 1 : 1; Profile.LastPracticeDate = today; } }
