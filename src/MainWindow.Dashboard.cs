@@ -29,7 +29,7 @@ public partial class MainWindow : Window
         // language at 90% accuracy or more. `next` moves only while stages are done in order from
         // 01, so a gap stops it; done stages after the gap still show ✓. Each stage button reads
         // Pref.Language when clicked, not when built.
-        var stages = new WrapPanel(); int next = 1; for (int i=1;i<=12;i++) { int stage=i, capture=stage; string mode=GameLearning.Title(game,track,stage); bool done=Profile.History.Any(r=>r.Mode==mode&&r.Language==language&&r.Completed&&r.Accuracy>=90&&SessionEngine.CheckDigest(r)); if(done&&next==stage)next=stage+1; var b=Ui.Button(capture.ToString("00")+"  "+(done?"✓":"○"),()=>{var s=GameLearning.Build(game,Pref.Language,track,capture);s.Blind=Pref.BlindKeyboard;Start(s);}); b.Width=110;b.ToolTip=game+" • "+language+" • "+track+" • "+capture; stages.Children.Add(b); }
+        var stages = new WrapPanel(); int next = 1; for (int i=1;i<=12;i++) { int stage=i; string mode=GameLearning.Title(game,track,stage); bool done=Profile.History.Any(r=>r.Mode==mode&&r.Language==language&&r.Completed&&r.Accuracy>=90&&SessionEngine.CheckDigest(r)); if(done&&next==stage)next=stage+1; var b=Ui.Button(stage.ToString("00")+"  "+(done?"✓":"○"),()=>{var s=GameLearning.Build(game,Pref.Language,track,stage);s.Blind=Pref.BlindKeyboard;Start(s);}); b.Width=110;b.ToolTip=game+" • "+language+" • "+track+" • "+stage; stages.Children.Add(b); }
         // Once all 12 stages are done, `next` is 13, so the recommendation stays on stage 12.
         // "Lesson first" clears the game fields and renames the mode, so the same stage content
         // runs as a guided lesson.

@@ -33,7 +33,7 @@ public partial class MainWindow : Window
         check(nav.ContainsKey("Finger Training") && Descendants<Button>(MainContent).Any(button =>
             button.Content?.ToString() == "Start basic finger training →"),
             "Basic finger training is directly available from the dashboard and main navigation");
-        var fingerNavigation = (UIElement)nav["Finger Training"];
+        var fingerNavigation = nav["Finger Training"];
         fingerNavigation.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
         await SmokeSettle();
         var course = FingerCourse.Stages("English")[0];
@@ -64,8 +64,7 @@ public partial class MainWindow : Window
         check(engine?.Spec.FingerCourseStageId == course.Id && !engine.Spec.FingerCourseTest &&
             engine.Spec.Text.All("asdfjkl;".Contains),
             "The real practice button starts only the eight taught home keys");
-        var firstChar = engine!.TargetAt(0);
-        SmokeType(firstChar);
+        SmokeType(engine!.TargetAt(0));
         await SmokeSettle();
         var firstHint = KeyboardCatalog.Hint(engine.TargetAt(engine.TypedLength), "English");
         check(engine.TypedLength == 1 && engine.Errors == 0 &&

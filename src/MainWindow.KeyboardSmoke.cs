@@ -58,9 +58,9 @@ public partial class MainWindow
         char target = engine.TargetAt(0);
         // For a target of '7' this presses Key.D7, the top-row seven, and the retry presses
         // Key.NumPad7. Enum.Parse throws if the target is not a digit.
-        KeypadKey(Enum.Parse<Key>("D" + target));
+        PressKey(Enum.Parse<Key>("D" + target));
         check(engine.TypedLength == 1 && engine.Errors == 1 && engine.Correct == 0 && engine.Spec.Language is "Urdu", "A top-row digit is recorded as a mistake in physical Urdu keypad training");
-        KeypadKey(Key.Back); KeypadKey(Enum.Parse<Key>("NumPad" + target));
+        PressKey(Key.Back); PressKey(Enum.Parse<Key>("NumPad" + target));
         // Errors stays at 1 after the correction, so fixing a mistake does not erase it from the
         // accuracy count.
         check(engine.TypedLength == 1 && engine.Correct == 1 && engine.Errors == 1 && hands?.CurrentTargetKeyId.StartsWith("NumPad", StringComparison.Ordinal) == true, "A real keypad event is accepted and correcting the top-row mistake preserves its accuracy history");
@@ -71,7 +71,7 @@ public partial class MainWindow
         SessionSpec arrowSpec = engine.Spec;
         // This makes eight presses more than the opening sequence holds. With a 4-key sequence,
         // the next target after 12 presses is KeySequence[12 % 4], the first key again.
-        for (int attempt = 0; attempt < arrowSpec.KeySequence.Count + 8; attempt++) KeypadKey(engine.TargetKeyAt(engine.TypedLength));
+        for (int attempt = 0; attempt < arrowSpec.KeySequence.Count + 8; attempt++) PressKey(engine.TargetKeyAt(engine.TypedLength));
         check(engine is not null && !engine.Finished && engine.Errors == 0 && engine.TypedLength > arrowSpec.KeySequence.Count && engine.TargetKeyAt(engine.TypedLength) == arrowSpec.KeySequence[engine.TypedLength % arrowSpec.KeySequence.Count], "A native physical-key speed test cycles beyond its opening sequence until the full timer expires");
         // Finishing before the timer runs out has to leave the result incomplete and the stage
         // unpassed.
@@ -80,33 +80,33 @@ public partial class MainWindow
         check(lastResult is not null && !lastResult.Completed && !FingerCourse.Passed(arrowSpec, lastResult), "Finishing a physical-key speed test early cannot pass the training stage");
         StartFingerCourse(arrows, test: true);
         await WaitForTextRenderAsync();
-        for (int attempt = 0; attempt < 80; attempt++) KeypadKey(engine.TargetKeyAt(engine.TypedLength));
+        for (int attempt = 0; attempt < 80; attempt++) PressKey(engine.TargetKeyAt(engine.TypedLength));
         // Tick(60) moves the timer to the full 60 seconds, so the run is recorded as a complete
         // 60-second result.
         engine.Tick(60); Finish(); await WaitForTextRenderAsync();
         check(lastResult is { Completed: true, DurationSeconds: 60, Errors: 0 } && lastResult.Flags.SequenceEqual(["Physical-key practice"]) && FingerCourse.Progress(Profile, arrows).TestPassed, "Full-duration physical-key training records a passed stage without entering general typing rankings");
         FingerCourseStage shortcuts = FingerCourse.Stages("English").Single(stage => stage.Id == "document-shortcuts");
         StartFingerCourse(shortcuts); await WaitForTextRenderAsync();
-        KeypadKey(engine.TargetKeyAt(0));
+        PressKey(engine.TargetKeyAt(0));
         check(engine.TypedLength == 1 && engine.Errors == 0 && hands?.CurrentTargetKeyId == "C" && hands.ModifierKeyIds.Contains("RightCtrl"), "Captured Ctrl shortcuts advance the native prompt and preserve modifier finger guidance");
-        while (engine is not null) KeypadKey(engine.TargetKeyAt(engine.TypedLength));
+        while (engine is not null) PressKey(engine.TargetKeyAt(engine.TypedLength));
         await WaitForTextRenderAsync();
         check(lastResult is { Completed: true, Errors: 0 } && FingerCourse.Progress(Profile, shortcuts).PracticeCompleted && lastResult.Flags.SequenceEqual(["Physical-key practice"], StringComparer.Ordinal), "Document shortcut practice records captured chords without clipboard or edit penalties");
         // The stages list was fetched for Urdu at the start, so it is reused here without fetching
         // again.
         ChangeTeachingLanguage("Urdu");
         StartFingerCourse(stages.Single(stage => stage.Id == "urdu-joining-controls")); await WaitForTextRenderAsync();
-        KeypadKey(engine.TargetKeyAt(0));
+        PressKey(engine.TargetKeyAt(0));
         check(engine.TypedLength == 1 && engine.Errors == 0 && hands?.ModifierKeyIds.Contains("RightAlt") == true, "Urdu joining-control training accepts AltGr chords as a single physical action");
         StartFingerCourse(stages.Single(stage => stage.Id == "urdu-phrase-keys")); await WaitForTextRenderAsync();
-        KeypadKey(engine.TargetKeyAt(0));
+        PressKey(engine.TargetKeyAt(0));
         check(engine.TypedLength == 1 && engine.Errors == 0 && hands?.ModifierKeyIds.Contains("RightAlt") == true && hands.ModifierKeyIds.Any(id => id is "LeftShift" or "RightShift"), "Urdu phrase-key guidance captures AltGr plus Shift without inventing separate letter presses");
         FingerCourseStage system = stages.Single(stage => stage.Id == "system-keys");
         StartFingerCourse(system); await WaitForTextRenderAsync();
         // Exactly one labelled simulator button is expected for each distinct key in the sequence.
         check(system.Simulated && Descendants<Button>(MainContent).Count(button => AutomationProperties.GetName(button).StartsWith("Simulate ", StringComparison.Ordinal)) == system.KeySequence.Distinct().Count(), "System-key training exposes clearly labeled safe simulator buttons in Urdu");
         // A real Windows-key event must not count as an attempt in simulated training.
-        KeypadKey(Key.LWin);
+        PressKey(Key.LWin);
         check(engine.Attempts == 0, "System-key simulation does not score a physical Windows-key event");
         await Wait(500, "57-safe-system-key-training");
         // The simulated stage is completed by clicking simulator buttons instead of sending key
@@ -114,7 +114,7 @@ public partial class MainWindow
         while (engine is not null)
         {
             string id = engine.TargetKeyAt(engine.TypedLength);
-            ((UIElement)KeypadButton(id)).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            SimulateKeyButton(id).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         }
         await WaitForTextRenderAsync();
         check(lastResult is { Completed: true, Errors: 0, Eligible: false } && lastResult.Flags.Contains("Simulated system keys") && lastResult.Flags.Contains("Physical-key practice") && FingerCourse.Progress(Profile, system).PracticeCompleted, "Simulated system-key completion is saved as simulator practice with explicit flags");

@@ -57,7 +57,7 @@ input=new(){IsReadOnly=true,AcceptsReturn=true,AcceptsTab=true,Height=52,TextWra
 AutomationProperties.SetName(input,"Typing practice input. Type the highlighted text.");
 // Physical and Urdu sessions are typed from key IDs in InputKey, so text input is ignored here to
 // avoid counting a key twice.
-input.PreviewTextInput+=(_,e)=>{e.Handled=true;if(engine==null||spec.KeySequence.Count>0||spec.Language=="Urdu")return;if(e.Text.Length>1)engine.Flag("Multi-character input");var normalized=SessionEngine.Normalize(e.Text);foreach(var ch in normalized)Type(ch);};
+input.PreviewTextInput+=(_,e)=>{e.Handled=true;if(engine==null||spec.KeySequence.Count>0||spec.Language=="Urdu")return;if(e.Text.Length>1)engine.Flag("Multi-character input");foreach(var ch in SessionEngine.Normalize(e.Text))Type(ch);};
 input.PreviewKeyDown+=InputKey;
 // Paste is blocked both as a command and through the pasting event, and each attempt is flagged.
 CommandManager.AddPreviewExecutedHandler(input,(_,e)=>{if(ReferenceEquals(e.Command,ApplicationCommands.Paste)||ReferenceEquals(e.Command,ApplicationCommands.Cut)||ReferenceEquals(e.Command,ApplicationCommands.Undo)||ReferenceEquals(e.Command,ApplicationCommands.Redo)){engine?.Flag("Blocked paste or edit");e.Handled=true;}});
@@ -130,14 +130,14 @@ void InputKey(object sender,KeyEventArgs e){
 private void ProcessPhysicalTrainingKey(string id,bool ctrl=false,bool alt=false,bool shift=false,bool altGr=false){
  if(engine==null||engine.Finished||!engine.HasTarget)return;
  var target=engine.TargetKeyAt(engine.TypedLength);
- bool modifierStage=id is "LeftCtrl" or "RightAlt" or "RightCtrl" or "LeftShift" or "RightShift" or "LeftAlt" or "LWin" or "RWin";
+ bool modifierKey=id is "LeftCtrl" or "RightAlt" or "RightCtrl" or "LeftShift" or "RightShift" or "LeftAlt" or "LWin" or "RWin";
  // When the target is a chord, a modifier pressed alone is ignored so it can be held before the
  // base key.
- if(target.Contains('+')&&modifierStage)return;
+ if(target.Contains('+')&&modifierKey)return;
  // Prefixes go AltGr or Ctrl, then Alt, then Shift. A modifier is not prefixed to itself, e.g.
  // Ctrl held with C gives "Ctrl+C", and LeftShift alone stays "LeftShift".
  var chord=(altGr?"AltGr+":(ctrl&&!id.EndsWith("Ctrl",StringComparison.Ordinal)?"Ctrl+":"")+(alt&&!id.EndsWith("Alt",StringComparison.Ordinal)?"Alt+":""))+(shift&&!id.EndsWith("Shift",StringComparison.Ordinal)?"Shift+":"")+id;
- Type(chord==target||(modifierStage&&id==target)?'x':'!');
+ Type(chord==target||(modifierKey&&id==target)?'x':'!');
 }
 /// <summary>
 /// The base key is the last segment, e.g. "Ctrl+Shift+T" gives "T". A lone "+" has no segments and

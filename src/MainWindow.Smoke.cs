@@ -222,7 +222,7 @@ public partial class MainWindow : Window
         // The same click below switches it back.
         TeachingLanguage.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         await Dispatcher.Yield(DispatcherPriority.ApplicationIdle);UpdateLayout();
-        var lessonChoices=Descendants<ListBox>(MainContent).First().Items.Cast<object>().Cast<LessonItem>().ToList();
+        var lessonChoices=Descendants<ListBox>(MainContent).First().Items.Cast<LessonItem>().ToList();
         Check(Pref.Language=="Urdu" && lessonChoices.Count>100 && lessonChoices.All(x=>x.Lesson.Language=="Urdu"),"One global language button filters the entire lesson list");
         // Reloads from storage, so this proves the language was saved, not just held in memory.
         Check(StorageService.Load().Students.First(p=>p.Id==Profile.Id).Settings.Language=="Urdu","Global teaching language survives saving");
@@ -237,9 +237,9 @@ public partial class MainWindow : Window
         Start(GameLearning.Build("Car Race",Pref.Language,"Function keys",1));await Dispatcher.Yield(DispatcherPriority.ApplicationIdle);UpdateLayout();
         // The count for "x" is taken before pressing F1. The function key must be stored under
         // "key:F1" and leave letter statistics unchanged.
-        int gameLetter=Profile.KeyAttempts.GetValueOrDefault("x");
+        int xAttempts=Profile.KeyAttempts.GetValueOrDefault("x");
         input.RaiseEvent(new KeyEventArgs(Keyboard.PrimaryDevice,PresentationSource.FromVisual(input),Environment.TickCount,Key.F1){RoutedEvent=Keyboard.PreviewKeyDownEvent});
-        Check(engine.TypedLength==1&&Profile.KeyAttempts.GetValueOrDefault("key:F1")>0&&Profile.KeyAttempts.GetValueOrDefault("x")==gameLetter,"Game function-key input records F1 without polluting letter x statistics");
+        Check(engine.TypedLength==1&&Profile.KeyAttempts.GetValueOrDefault("key:F1")>0&&Profile.KeyAttempts.GetValueOrDefault("x")==xAttempts,"Game function-key input records F1 without polluting letter x statistics");
         foreach(var zombieLanguage in new[]{"English","Urdu"}){
             StartArcade(new ArcadeSpec{Mode="Zombie Survival",Language=zombieLanguage,Scope="Space / Enter / Tab",Seconds=180});
             await Dispatcher.Yield(DispatcherPriority.ApplicationIdle);UpdateLayout();
@@ -255,7 +255,7 @@ public partial class MainWindow : Window
         }
         Navigate("Lesson Library");TeachingLanguage.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         await Dispatcher.Yield(DispatcherPriority.ApplicationIdle);UpdateLayout();
-        Check(Pref.Language=="English" && Descendants<ListBox>(MainContent).First().Items.Cast<object>().Cast<LessonItem>().All(x=>x.Lesson.Language=="English"),"Global button switches every lesson back to English");
+        Check(Pref.Language=="English" && Descendants<ListBox>(MainContent).First().Items.Cast<LessonItem>().All(x=>x.Lesson.Language=="English"),"Global button switches every lesson back to English");
         await RunFingerSmoke(directory, Check); await RunThemeSmoke(directory, Check);
 
         WindowState=WindowState.Maximized; await Task.Delay(150); Check(WindowState==WindowState.Maximized,"Maximize state"); WindowState=WindowState.Normal;
@@ -264,7 +264,7 @@ public partial class MainWindow : Window
         ReportService.Csv(Profile,Path.Combine(directory,"progress.csv")); Check(File.Exists(Path.Combine(directory,"progress.csv")),"CSV export");
         // The name is set to formula-like text for one export and restored straight after. The
         // cell must come out quoted with a leading apostrophe.
-        var unsafeName=Profile.Name;Profile.Name="=1+1";ReportService.Csv(Profile,Path.Combine(directory,"safe-cells.csv"));Profile.Name=unsafeName;
+        var originalName=Profile.Name;Profile.Name="=1+1";ReportService.Csv(Profile,Path.Combine(directory,"safe-cells.csv"));Profile.Name=originalName;
         Check(File.ReadAllText(Path.Combine(directory,"safe-cells.csv")).Contains("\"'=1+1\""),"Spreadsheet export keeps formula-like student text as text");
         // Written last, so the pass list exists only when every step ran to the end without
         // throwing.

@@ -46,9 +46,9 @@ async Task Photo(ArcadeEngine? game,string name){if(game is not null)arcadeView?
 // the self-test at the broken step.
 Button SmokeControl(string name)=>Descendants<Button>(MainContent).Single(item=>AutomationProperties.GetName(item)==name);
 void SmokeType(char character)=>input.RaiseEvent(new TextCompositionEventArgs(Keyboard.PrimaryDevice,new TextComposition(InputManager.Current,input,character.ToString())){RoutedEvent=TextCompositionManager.PreviewTextInputEvent});
-void KeypadKey(Key key)=>input.RaiseEvent(new KeyEventArgs(Keyboard.PrimaryDevice,PresentationSource.FromVisual(input)!,Environment.TickCount,key){RoutedEvent=Keyboard.PreviewKeyDownEvent});
+void PressKey(Key key)=>input.RaiseEvent(new KeyEventArgs(Keyboard.PrimaryDevice,PresentationSource.FromVisual(input)!,Environment.TickCount,key){RoutedEvent=Keyboard.PreviewKeyDownEvent});
 // A raised key event cannot carry modifiers, so a chord goes straight to the physical-key check.
-void KeypadKey(string token)
+void PressKey(string token)
 {
     // A token such as "Ctrl+Shift+A" gives key "A" with Ctrl and Shift set. The last part is
     // always the key.
@@ -57,5 +57,5 @@ void KeypadKey(string token)
 }
 // Simulated-key buttons are found by the automation name "Simulate " + token, which must match
 // exactly one button.
-Button KeypadButton(string token)=>Descendants<Button>(MainContent).Single(button=>AutomationProperties.GetName(button)=="Simulate "+token);
+Button SimulateKeyButton(string token)=>Descendants<Button>(MainContent).Single(button=>AutomationProperties.GetName(button)=="Simulate "+token);
 }

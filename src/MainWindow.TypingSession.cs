@@ -52,12 +52,12 @@ public partial class MainWindow : Window
   // every call.
   if(renderedRevision!=e.Revision)
   {
-    renderedRevision=e.Revision;bool numeric=e.Spec.KeySequence.Count>0;
+    renderedRevision=e.Revision;bool keySequence=e.Spec.KeySequence.Count>0;
     passage.Inlines.Clear();
     // The question shown is the number of spaces typed so far, clamped to the last prompt.
     if(e.Spec.Prompts.Count>0){int answer=Math.Min(e.Spec.Prompts.Count-1,e.Typed.Count(c=>c==' '));
      passage.Text=$"Question {answer+1}/{e.Spec.Prompts.Count}:  {e.Spec.Prompts[answer]}\nType the answer, then Space to move on.";}
-    else if(numeric)
+    else if(keySequence)
     {
      // Show 3 keys back and up to 10 keys in all. A repeating sequence is not clamped to its
      // length. For t=7 this is keys 4 to 13.
@@ -88,7 +88,7 @@ public partial class MainWindow : Window
     if(input!=null)
     {
      // Show the last five keys at most. t=3 gives keys 0–2, and t=12 gives keys 7–11.
-     input.Text=numeric?string.Join("  ",Enumerable.Range(Math.Max(0,t-5),Math.Min(5,t)).Select(index=>(e.TypedAt(index)=='x'?"✓ ":"× ")+e.TargetKeyAt(index))):e.TypedTail(100);
+     input.Text=keySequence?string.Join("  ",Enumerable.Range(Math.Max(0,t-5),Math.Min(5,t)).Select(index=>(e.TypedAt(index)=='x'?"✓ ":"× ")+e.TargetKeyAt(index))):e.TypedTail(100);
      input.CaretIndex=input.Text.Length;
     }
     if(e.Spec.Prompts.Count>0)
@@ -96,19 +96,19 @@ public partial class MainWindow : Window
      keyboard?.Clear();
      if(coachLabel!=null)coachLabel.Text="Solve the question and enter the answer. Use Space between answers.";
     }
-    else if(!numeric&&e.HasTarget)
+    else if(!keySequence&&e.HasTarget)
     {
-     char t2=e.TargetAt(t);
-     var hint=PracticeHint(e.Spec,t2);
+     char target=e.TargetAt(t);
+     var hint=PracticeHint(e.Spec,target);
      keyboard?.Clear();
      keyboard?.Mark(hint.Id);
      // Shift is shown on the hand opposite the finger that presses the key.
      if(hint.Shift)keyboard?.Mark(hint.Finger.StartsWith("Left",StringComparison.Ordinal)?"RightShift":"LeftShift");
      if (hint.AltGr) keyboard?.Mark("RightAlt");
      hands?.SetDemoTarget(hint.Id,e.Spec.Language,hint.Shift,hint.AltGr,Services.FingerCourse.Stages(e.Spec.Language).Any(s=>s.Id==e.Spec.FingerCourseStageId&&s.Numeric));
-     if(coachLabel!=null)coachLabel.Text="NEXT: "+KeyboardCatalog.Visible(t2.ToString())+"  •  "+hint.Finger+"  •  "+(hint.Shift?"opposite Shift + ":"")+(hint.AltGr?"AltGr + ":"")+hint.Id;
+     if(coachLabel!=null)coachLabel.Text="NEXT: "+KeyboardCatalog.Visible(target.ToString())+"  •  "+hint.Finger+"  •  "+(hint.Shift?"opposite Shift + ":"")+(hint.AltGr?"AltGr + ":"")+hint.Id;
     }
-    else if(numeric&&e.HasTarget)
+    else if(keySequence&&e.HasTarget)
     {
      var key=e.TargetKeyAt(t);MarkPhysicalChord(keyboard,key);
      hands?.SetDemoTarget(key,e.Spec.Language,false,false,false);

@@ -352,7 +352,7 @@ public static class FingerCourse
 
     private static string Drill(string language, string[] allowed, string[] focus, int[] layers)
     {
-        var physical = allowed.Contains("Space", StringComparer.Ordinal);
+        var allowsSpace = allowed.Contains("Space", StringComparer.Ordinal);
         var fragments = new List<string> { Coverage(language, focus, layers) };
         foreach (var layer in layers)
         {
@@ -373,11 +373,11 @@ public static class FingerCourse
             var normals = allowed.Where(id => id != "Space").Select(id => KeyOutput(language, id, layer)).Where(text => text.Length > 0).ToArray();
             fragments.Add(string.Concat(normals));
         }
-        // physical here only means the stage allows Space. Fragments are space-separated just when
-        // Space is taught and run together otherwise, so the drill never needs an untaught key.
-        var drill = string.Join(physical ? " " : "", fragments);
+        // Fragments are space-separated just when Space is taught and run together otherwise, so
+        // the drill never needs an untaught key.
+        var drill = string.Join(allowsSpace ? " " : "", fragments);
         if (drill.Length == 0) throw new InvalidOperationException("A finger lesson must contain taught targets.");
-        while (drill.Length < 80) drill += (physical ? " " : "") + drill;
+        while (drill.Length < 80) drill += (allowsSpace ? " " : "") + drill;
         return drill;
     }
 

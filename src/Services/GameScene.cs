@@ -49,18 +49,18 @@ public sealed class GameScene
         hud = Label("READY", 16, FontWeights.Bold); Canvas.SetLeft(hud, 18); Canvas.SetTop(hud, 14); Add(hud);
         progressBar = new Rectangle { Height = 8, RadiusX = 4, RadiusY = 4, Fill = B(33, 212, 167) };
         Canvas.SetLeft(progressBar, 18); Canvas.SetTop(progressBar, 48); Add(progressBar);
-        var marker = new Rectangle { Height = 8, RadiusX = 4, RadiusY = 4, Fill = B(38, 50, 82), Opacity = .7 };
+        var track = new Rectangle { Height = 8, RadiusX = 4, RadiusY = 4, Fill = B(38, 50, 82), Opacity = .7 };
         // The track stays on the default layer, over the scene built before it; a ZIndex of 1
         // keeps the progress bar that fills it drawn in front.
-        Canvas.SetLeft(marker, 18); Canvas.SetTop(marker, 48); Canvas.SetZIndex(progressBar, 1); Add(marker); scenery.Add(marker);
+        Canvas.SetLeft(track, 18); Canvas.SetTop(track, 48); Canvas.SetZIndex(progressBar, 1); Add(track); scenery.Add(track);
     }
 
     private void LayoutStatic()
     {
         double w = Math.Max(300, Canvas.ActualWidth);
-        // The marker and ground are found by their exact positions (left 18, top 48 and top 180),
+        // The track and ground are found by their exact positions (left 18, top 48 and top 180),
         // so moving them in Build stops them from being resized here.
-        foreach (var marker in scenery.OfType<Rectangle>().Where(x => Canvas.GetLeft(x) == 18 && Canvas.GetTop(x) == 48)) marker.Width = w - 36;
+        foreach (var track in scenery.OfType<Rectangle>().Where(x => Canvas.GetLeft(x) == 18 && Canvas.GetTop(x) == 48)) track.Width = w - 36;
         foreach (var x in scenery.OfType<Rectangle>().Where(x => Canvas.GetTop(x) == 180)) x.Width = w;
     }
 
@@ -165,16 +165,14 @@ public sealed class GameScene
                     {
                         // The ghost runs on time alone and reaches the finish at 95 seconds,
                         // whatever the typing; for example, 47.5 s puts it halfway along.
-                        double aiSeconds = Math.Clamp(seconds / 95, 0, 1);
-                        Canvas.SetLeft(rival, 25 + travel * aiSeconds);
+                        Canvas.SetLeft(rival, 25 + travel * Math.Clamp(seconds / 95, 0, 1));
                     }
                     int i = 0;
                     foreach (var s in stars.OfType<Rectangle>())
                     {
                         // Stripes wrap within a 210 px band starting at top 155; for example,
                         // stripe 2 at phase 10 sits at 155 + (70 + 180) % 210 = 195.
-                        double off = 155 + ((i * 35 + phase * 18) % 210);
-                        Canvas.SetTop(s, off); i++;
+                        Canvas.SetTop(s, 155 + ((i * 35 + phase * 18) % 210)); i++;
                     }
                     break;
                 case GameKind.SpaceMission:

@@ -50,7 +50,7 @@ public static class KeyboardCatalog
       for(int i=0;i<ids.Length;i++)d[ids[i]]=new[]{nonLatin[i],shift[i],alt[i],shalt[i].Replace('_',' ')};
       // Each value is ordered normal, Shift, AltGr, Shift+AltGr. The AltGr digit is char 1776+i,
       // so D3 gives char 1779.
-      var digits=new[]{"(","!","@","#","$","٪","ۂ","&","٭",")"};for(int i=0;i<=9;i++)d["D"+i]=new[]{i.ToString(),digits[i],((char)(1776+i)).ToString(),i.ToString()};
+      var digitShift=new[]{"(","!","@","#","$","٪","ۂ","&","٭",")"};for(int i=0;i<=9;i++)d["D"+i]=new[]{i.ToString(),digitShift[i],((char)(1776+i)).ToString(),i.ToString()};
       Add("Oem3","ٍ","ً","ۤ",".");Add("OemMinus","-","ـ","\u0600","-");Add("OemPlus","ٓ","ۤ","\u0602","=");Add("OemOpenBrackets","ٌ","ٗ","۩","ۖ");Add("OemCloseBrackets","ْ","ّ","٘","]");Add("Oem5","؎","ؔ","؏","\u0603");Add("Oem1","؛",":","“","‘");Add("OemQuotes","'","\"","”","’");Add("OemComma","،","ِ","۫","؍");Add("OemPeriod","۔","َ","ۯ","\u06DD");Add("OemQuestion","/","؟","/","ۛ");
       return d;}
     public static readonly Dictionary<string,string[]> Urdu=BuildUrdu();

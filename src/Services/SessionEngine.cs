@@ -172,13 +172,13 @@ public sealed class SessionEngine
         {
             // Each rate is correct characters per second between samples. Spans under 0.5 s are
             // skipped, but the baseline still moves, so their characters drop out.
-            var rates = new List<double>(); double last = 0; int lastTyped = 0;
+            var rates = new List<double>(); double last = 0; int lastCorrect = 0;
             foreach (var t in Timeline)
             {
                 double span = t.Seconds - last;
-                if (span >= .5) rates.Add(Math.Max(0, t.Correct - lastTyped) / span);
+                if (span >= .5) rates.Add(Math.Max(0, t.Correct - lastCorrect) / span);
                 last = t.Seconds;
-                lastTyped = t.Correct;
+                lastCorrect = t.Correct;
             }
             if (rates.Count < 2 || rates.Average() <= 0) return 0;
             double avg = rates.Average();

@@ -119,18 +119,17 @@ public sealed class ArcadeView : Grid
             if (!cards.TryGetValue(word.Id, out var card))
             {
                 double size = game.Spec.Language == "Urdu" ? 28 : 21;
-                var wtb = Ui.Text("", (int)size, true, "TextBrush");
-                wtb.TextAlignment = TextAlignment.Center; wtb.Margin = new Thickness(0, 0, 0, 4);
-                wtb.FlowDirection = game.Spec.Language == "Urdu" ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
-                wtb.FontFamily = new FontFamily(game.Spec.Language == "Urdu" ? "Urdu Typesetting, Nirmala UI, Segoe UI" : "Consolas");
-                var word2 = wtb;
+                var wordText = Ui.Text("", size, true, "TextBrush");
+                wordText.TextAlignment = TextAlignment.Center; wordText.Margin = new Thickness(0, 0, 0, 4);
+                wordText.FlowDirection = game.Spec.Language == "Urdu" ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
+                wordText.FontFamily = new FontFamily(game.Spec.Language == "Urdu" ? "Urdu Typesetting, Nirmala UI, Segoe UI" : "Consolas");
                 var status = Ui.Text("", 10, true, "TextBrush"); status.TextAlignment = TextAlignment.Center; status.Margin = new Thickness(0, 0, 0, 3);
                 var timer = new ProgressBar { Maximum = 1, Height = 4, Margin = new Thickness(0, 2, 0, 0) };
-                var shell = new Border { Padding = new Thickness(9, 6, 9, 6), CornerRadius = new CornerRadius(12), BorderThickness = new Thickness(1.5), Child = Ui.Stack(status, word2, timer) };
+                var shell = new Border { Padding = new Thickness(9, 6, 9, 6), CornerRadius = new CornerRadius(12), BorderThickness = new Thickness(1.5), Child = Ui.Stack(status, wordText, timer) };
                 shell.SetResourceReference(Border.BackgroundProperty, "PanelBrush");
                 var tether = new Line { StrokeThickness = 1 };
                 tether.SetResourceReference(Line.StrokeProperty, "Accent2Brush");
-                card = new TargetCard { Shell = shell, Word = word2, Status = status, Timer = timer, Tether = tether };
+                card = new TargetCard { Shell = shell, Word = wordText, Status = status, Timer = timer, Tether = tether };
                 // The tether goes in at index 0 so it draws beneath every card.
                 canvas.Children.Insert(0, tether); canvas.Children.Add(shell); cards[word.Id] = card;
             }

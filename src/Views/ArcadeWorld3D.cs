@@ -63,7 +63,7 @@ internal sealed class ArcadeWorld3D : Grid
 
     private void BuildGround()
     {
-        var accent = SceneMesh.ThemeColor("Accent2Brush"); var accent2 = SceneMesh.ThemeColor("AccentBrush");
+        var accent2 = SceneMesh.ThemeColor("Accent2Brush"); var accent = SceneMesh.ThemeColor("AccentBrush");
         SceneMesh.Box(world, 0, -.3, -6, 24, .5, 44, SceneMesh.C("#203140"), false);
         if (mode == "Zombie Survival")
         {
@@ -74,7 +74,7 @@ internal sealed class ArcadeWorld3D : Grid
                 SceneMesh.Box(world, 0, .035, z, .12, .025, .7, SceneMesh.C("#82949B"), false);
                 foreach (var side in new[] { -1, 1 })
                 {
-                    if (i % 3 == 0) SceneMesh.Lamp(world, side * 6.6, z, accent2);
+                    if (i % 3 == 0) SceneMesh.Lamp(world, side * 6.6, z, accent);
                     if (i % 2 == 0) { SceneMesh.Tree(world, side * 8, z, .9, false); SceneMesh.Box(world, side * 8.6, .5, z + .5, .6, 1, .3, SceneMesh.C("#536271"), false); }
                     SceneMesh.Box(world, side * 6.3, .06, z, .07, .1, 1.9, SceneMesh.C("#5F8392"), false);
                 }
@@ -85,7 +85,7 @@ internal sealed class ArcadeWorld3D : Grid
                 SceneMesh.Box(world, side * 4.6, .4, 6, 2, .8, .6, SceneMesh.C("#6D5C67"), false);
                 for (var pillar = 0; pillar < 4; pillar++) SceneMesh.Box(world, side * 4.6 - .7 + pillar * .45, .43, 6.32, .2, .45, .04, SceneMesh.C("#F7C696"), false);
             }
-            SceneMesh.Box(world, 0, .03, 5.9, 12, .04, .13, accent2, true);
+            SceneMesh.Box(world, 0, .03, 5.9, 12, .04, .13, accent, true);
             var heroRoot = SceneMesh.Group(world, new RotateTransform3D(heroFall));
             SceneMesh.Hero(heroRoot, SceneMesh.ThemeColor("AccentBrush"));
             // The hero stands at z 6.5, just behind the line at 5.9. Zombies end their path at z
@@ -97,7 +97,7 @@ internal sealed class ArcadeWorld3D : Grid
         {
             SceneMesh.Box(world, 0, -.03, -5, 22, .1, 30, SceneMesh.C("#467F7D"), false);
             for (var i = 0; i < 8; i++) { SceneMesh.Tree(world, -9 + i * 2.6, -10, 1.1, false); SceneMesh.Box(world, -8 + i * 2.3, .03, 2, 1.8, .08, 1.3, SceneMesh.C("#B4A294"), false); }
-            foreach (var side in new[] { -1, 1 }) { SceneMesh.Box(world, side * 7, .6, -3, 1.2, 1.2, 1.2, accent2, false); SceneMesh.Tube(world, new Point3D(side * 7, 1.3, -3), new Point3D(side * 7, 2.6, -3), .8, accent, true, false); }
+            foreach (var side in new[] { -1, 1 }) { SceneMesh.Box(world, side * 7, .6, -3, 1.2, 1.2, 1.2, accent, false); SceneMesh.Tube(world, new Point3D(side * 7, 1.3, -3), new Point3D(side * 7, 2.6, -3), .8, accent2, true, false); }
         }
         else
         {
@@ -107,15 +107,15 @@ internal sealed class ArcadeWorld3D : Grid
             if (mode == "Memory Trail")
             {
                 SceneMesh.Ellipsoid(world, 0, .08, -1, 4.6, .15, 2.6, SceneMesh.C("#6F6088"), false);
-                SceneMesh.Ring(world, 0, .5, -2, 1.6, accent2, .35);
-                foreach (var side in new[] { -1, 1 }) { SceneMesh.Tube(world, new Point3D(side * 4, 0, -3), new Point3D(side * 4, 3.5, -3), .13, accent, false, false); SceneMesh.Ball(world, side * 4, 3.5, -3, .25, accent2, true); }
+                SceneMesh.Ring(world, 0, .5, -2, 1.6, accent, .35);
+                foreach (var side in new[] { -1, 1 }) { SceneMesh.Tube(world, new Point3D(side * 4, 0, -3), new Point3D(side * 4, 3.5, -3), .13, accent2, false, false); SceneMesh.Ball(world, side * 4, 3.5, -3, .25, accent, true); }
             }
             else
             {
-                SceneMesh.Box(world, 0, .02, 5.5, 16, .06, .14, accent2, true);
+                SceneMesh.Box(world, 0, .02, 5.5, 16, .06, .14, accent, true);
                 SceneMesh.Ball(world, -7, 5, -19, 1.2, SceneMesh.C("#B699D6"), false);
                 SceneMesh.Ring(world, -7, 5, -18.8, 1.65, SceneMesh.C("#D4C2DF"), .2);
-                SceneMesh.Ship(SceneMesh.Group(world, SceneMesh.Transform(0, 0, 7)), accent);
+                SceneMesh.Ship(SceneMesh.Group(world, SceneMesh.Transform(0, 0, 7)), accent2);
             }
         }
     }
